@@ -1,0 +1,7 @@
+using CommunityToolkit.Mvvm.ComponentModel;
+
+namespace Veldetec.CalsaTo.ViewModels.Base;
+
+public partial class ViewModelBase : ObservableObject
+{
+}

@@ -1,0 +1,103 @@
+using Veldetec.Raldezo.Dal.E_CN;
+using Veldetec.Raldezo.ServiceLayer;
+using Veldetec.Raldezo.ServiceLayer.WebCrawlers;
+using Veldetec.CalsaTo.ViewModels.WebTree;
+using Veldetec.CalsaTo.ViewModels.Base;
+using Veldetec.CalsaTo.Views.HomeView.DistributionView.Controllers;
+using Veldetec.Raldezo.Domain.Factories;
+using Avalonia.Threading;
+using Avalonia.Utilities;
+using CommunityToolkit.Mvvm.ComponentModel;
+using ReactiveUI;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Reactive;
+using System.Reactive.Subjects;
+using System.Reactive.Concurrency;
+using System.Windows.Input;
+using Unit = System.Reactive.Unit;
+using Veldetec.Raldezo.Dal.FireBird;
+
+namespace Veldetec.CalsaTo.ViewModels
+{
+    public partial class ControllersConfigurationViewModel : ViewModelBase
+    {
+        private readonly ControllersService _controllersModel;
+        private readonly UdpCrawler _udpCrawler;
+        private readonly SerialPortCrawler _serialPortCrawler;
+        private readonly Eth130Crawler _eth130Crawler;
+        private readonly E_CNFactory _deviceFactory;
+        private readonly ILogger _logger;
+        private readonly FireBirdContext _dbContext;
+
+        [ObservableProperty]
+        private ObservableCollection<E_CNViewModel> _workingControllers;
+
+        public ControllersConfigurationViewModel(ObservableCollection<E_CNViewModel> workingControllers, 
+            ControllersService controllersModel, UdpCrawler udpCrawler, SerialPortCrawler serialPortCrawler, 
+            Eth130Crawler eth130Crawler, E_CNFactory deviceFactory, ILogger logger, FireBirdContext dbContext)
+        {
+            _workingControllers = workingControllers;
+            _controllersModel = controllersModel;
+            _udpCrawler = udpCrawler;
+            _serialPortCrawler = serialPortCrawler;
+            _eth130Crawler   = eth130Crawler;
+            _deviceFactory = deviceFactory;
+            _logger = logger;
+            _dbContext = dbContext;
+
+            ShowDialog = new Interaction<WebTreeViewModel, string?>();
+            // Replaces the collection passed to the constructor, so the caller's collection is not
+            // the one the events keep updated.
+            WorkingControllers = new ObservableCollection<E_CNViewModel>();
+            // Opens the network browser dialog for the chosen controller; a null result means
+            // cancelled and keeps the current connection string.
+            ConfigureControllerCommand = ReactiveCommand.CreateFromTask<E_CNViewModel>(async item =>
+            {
+                var vm = new WebTreeViewModel(dbContext.Devices, udpCrawler, serialPortCrawler, eth130Crawler, item.ConnectionString,
+                    deviceFactory, logger);
+                string? result = await ShowDialog.Handle(vm);
+                if (result != null)
+                {
+                    item.ConnectionString = result;
+                }
+            });
+
+            // Raised off the UI thread, so the collection is changed through the dispatcher. The
+            // duplicate check runs before the post, so two quick events for one device can both
+            // pass it and add it twice.
+            _controllersModel.ControllerAdded += (sender, args) =>
+            {
+                if (!WorkingControllers.Any(x => x.Id == args.Controller.DeviceId))
+                {
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        var vm = new E_CNViewModel(args.Controller, _dbContext.Devices);
+                        WorkingControllers.Add(vm);
+                    }, DispatcherPriority.Normal);
+                }
+            };
+            // Matches on CtrlId, while additions match on DeviceId.
+            _controllersModel.ControllerRemoved += (sender, args) =>
+            {
+                if (WorkingControllers.Any(x => x.Id == args.Controller.CtrlId))
+                {
+                    Dispatcher.UIThread.Post(() =>
+                    {
+                        // Searched again inside the post because the collection may have changed
+                        // since the check; SingleOrDefault throws if two entries share the id.
+                        var vm = WorkingControllers.SingleOrDefault(x => x.Id == args.Controller.CtrlId);
+                        WorkingControllers.Remove(vm);
+                    }, DispatcherPriority.Normal);
+                }
+            };
+        }
+
+        public Interaction<WebTreeViewModel, string?> ShowDialog { get; }
+
+        public ICommand ConfigureControllerCommand { get; }
+    }
+}
