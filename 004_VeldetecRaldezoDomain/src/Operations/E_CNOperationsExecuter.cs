@@ -9,7 +9,6 @@ using Veldetec.Raldezo.Domain.Operations.CommandGroups.UsersDatabase;
 using Veldetec.Raldezo.Domain.Operations.CommandGroups.WorkingTimeSchedules;
 using Veldetec.Raldezo.ECNProtocol;
 using Veldetec.Raldezo.ECNProtocol.Commands;
-using Veldetec.Raldezo.ECNProtocol.Enums;
 using Veldetec.Raldezo.ECNProtocol.Messages;
 using Veldetec.Raldezo.ECNProtocol.Messages.Enums;
 using Veldetec.Raldezo.ECNProtocol.Operations;
@@ -143,21 +142,16 @@ namespace Veldetec.Raldezo.Domain.Operations
             while (@event is not null)
             {
                 events.Add(@event);
-                // The next event is read before the previous one is confirmed. A confirmation is
-                // sent only when this read returns an event, so the last event collected is never
-                // confirmed here.
-                @event = await GetLastEvent(connectionsSettings);
-                if (@event is not null)
+                // Each event is confirmed before the next read, so the controller hands on the next
+                // one. If a confirmation fails, the events gathered so far are returned.
+                var confirmationResult = await ConfirmLastEvent(connectionsSettings);
+                if (confirmationResult == false)
                 {
-                    var confirmationResult = await ConfirmLastEvent(connectionsSettings);
-                    // If a confirmation fails, the events gathered so far are returned, and the
-                    // event just read is not added.
-                    if (confirmationResult == false)
-                    {
-                        _logger.Debug("Не удалось подтвердить получение события {Method}-{Id}", GetCurrentMethod(), commandId);
-                        return events;
-                    }
+                    _logger.Debug("Не удалось подтвердить получение события {Method}-{Id}", GetCurrentMethod(), commandId);
+                    return events;
                 }
+
+                @event = await GetLastEvent(connectionsSettings);
             }
 
             return events;

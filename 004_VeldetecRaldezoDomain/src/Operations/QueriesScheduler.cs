@@ -1,5 +1,4 @@
 using System.Threading.Channels;
-using Veldetec.Raldezo.Domain.Commands;
 using Veldetec.Raldezo.ECNProtocol.CommandExecutors;
 using Veldetec.Raldezo.ECNProtocol.Commands;
 using Veldetec.Raldezo.ECNProtocol.Operations;

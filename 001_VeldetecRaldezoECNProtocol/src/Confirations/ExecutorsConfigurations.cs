@@ -1,0 +1,12 @@
+namespace Veldetec.Raldezo.ECNProtocol.Confirations;
+
+/// <summary>
+/// Section "ExecutorsConfigurations" of appsettings: how long a transport waits for a reply and
+/// how the serial port is opened.
+/// </summary>
+public class ExecutorsConfigurations
+{
+    public int UdpTimeoutMs { get; set; } = 500;
+    public int SerialPortTimeoutMs { get; set; } = 500;
+    public int SerialPortBaudRate { get; set; } = 38400;
+}
