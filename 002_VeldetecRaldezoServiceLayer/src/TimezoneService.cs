@@ -39,7 +39,7 @@ public class TimezoneService
         }
         if (bitArray[2])
         {
-            dayOfWeekList.Add(E_CNDayOfWeek.Wensday);
+            dayOfWeekList.Add(E_CNDayOfWeek.Wednesday);
         }
         if (bitArray[3])
         {

@@ -2,7 +2,9 @@ using System.Net;
 using System.Net.Sockets;
 using System.Text;
 using Veldetec.CalsaTo.Services.Abstractions;
+using Veldetec.Raldezo.ECNProtocol.Builders;
 using Veldetec.Raldezo.ECNProtocol.Commands;
+using Veldetec.Raldezo.ECNProtocol.Operations;
 
 namespace Veldetec.Raldezo.ServiceLayer;
 
@@ -15,7 +17,8 @@ public class WebOperator : IWebOperator
     {
         // Port 0 lets the OS pick a free local port; the one client is shared by sending and
         // receiving.
-        _udpClient = new UdpClient(0);
+        _udpClient = new UdpClient(0) { EnableBroadcast = true };
+        _timeout = TimeSpan.FromSeconds(1);
     }
     
     public async Task<byte[]> SendDataToControllerAsync(E_CNConnectionsSettings address, byte[] data)
@@ -25,13 +28,12 @@ public class WebOperator : IWebOperator
         await _udpClient.SendAsync(data, data.Length, endPoint);
         try
         {
-            // _timeout is never assigned here, so it stays TimeSpan.Zero and the token is
-            // cancelled almost at once.
+            // The reply must come within _timeout (one second).
             using var cts = new CancellationTokenSource(_timeout);
             var response = await _udpClient.ReceiveAsync(cts.Token);
             return response.Buffer;
         }
-        catch (TaskCanceledException)
+        catch (OperationCanceledException)
         {
             // Cancellation of the receive is reported to callers as TimeoutException.
             throw new TimeoutException("Device is not answering.");
@@ -50,7 +52,8 @@ public class WebOperator : IWebOperator
         try
         {
             // Any failure, including a timeout or a bad address, counts as offline.
-            await SendDataToControllerAsync(connectionsSettings, Array.Empty<byte>());
+            await SendDataToControllerAsync(connectionsSettings, E_CNCommandBuilder.Create()
+                .ToAddress((byte)controllerId).WithCommand(E_CNOperation.Common.Ping).Build().GetByteArray());
         }
         catch (Exception)
         {

@@ -44,7 +44,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                 ProgressReporter?.Report("Опрашиваю интерфейс " + broadcastAddress);
 
                 // Port 0 lets the OS pick a free local port, so replies come back to this socket.
-                using var udpClient = new UdpClient(0);
+                using var udpClient = new UdpClient(0) { EnableBroadcast = true };
 
                 try
                 {

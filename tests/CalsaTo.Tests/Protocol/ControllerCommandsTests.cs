@@ -177,24 +177,13 @@ public class ControllerCommandsTests : IDisposable
     [Fact]
     public async Task Ping_OverSerialPortThroughPtyPair()
     {
-        var dir = Directory.CreateTempSubdirectory().FullName;
-        using var socat = Process.Start(new ProcessStartInfo("socat",
-            $"pty,raw,echo=0,link={dir}/host pty,raw,echo=0,link={dir}/device") { RedirectStandardError = true })!;
-        try
-        {
-            while (!File.Exists($"{dir}/device") || !File.Exists($"{dir}/host"))
-                await Task.Delay(20);
-            using var host = new StandInHost(new ControllerStandIn(2, "3.0.1.7", "01"));
-            host.StartSerial($"{dir}/device");
-            _chain.Controller.ConnectionsSettings = new E_CNConnectionsSettings($"{dir}/host", 2);
+        using var pty = await PtyPair.OpenAsync();
+        using var host = new StandInHost(new ControllerStandIn(2, "3.0.1.7", "01"));
+        host.StartSerial(pty.Device);
+        _chain.Controller.ConnectionsSettings = new E_CNConnectionsSettings(pty.Host, 2);
 
-            var response = await _chain.Controller.Ping();
+        var response = await _chain.Controller.Ping();
 
-            Assert.Equal("3.0.1.7", response.Content);
-        }
-        finally
-        {
-            socat.Kill();
-        }
+        Assert.Equal("3.0.1.7", response.Content);
     }
 }
