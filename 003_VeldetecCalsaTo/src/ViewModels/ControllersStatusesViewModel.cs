@@ -1,7 +1,6 @@
 using Veldetec.Raldezo.Dal.FireBird;
 using Veldetec.Raldezo.ECNProtocol.Operations;
 using Veldetec.Raldezo.ECNProtocol.Responses;
-using Veldetec.Raldezo.Jobs.Swith;
 using Veldetec.Raldezo.Domain.Operations.CommandGroups.GuardAndAlarmControl;
 using Veldetec.Raldezo.Domain.Operations.CommandGroups.UsersDatabase;
 using Veldetec.Raldezo.Domain.Operations.CommandGroups.WorkingTimeSchedules;

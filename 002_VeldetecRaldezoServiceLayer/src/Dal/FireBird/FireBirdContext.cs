@@ -17,12 +17,14 @@ public class FireBirdContext
         TimezoneRepository = new TimezoneRepository(this);
         Procedures = new Procedures(this);
         Events = new EventStorage.EventsRepository(this);
+        Cards = new CardsRepository(this);
     }
 
     public DevicesRepository Devices { get; }
     public TimezoneRepository TimezoneRepository { get; }
     public Procedures Procedures { get; }
     public EventStorage.EventsRepository Events { get; }
+    public CardsRepository Cards { get; }
 
     internal async Task<FbConnection> OpenAsync()
     {
