@@ -2,6 +2,7 @@ using System;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.ReactiveUI;
+using ReactiveUI;
 using Serilog;
 
 namespace Veldetec.CalsaTo;

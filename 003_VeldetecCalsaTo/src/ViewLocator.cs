@@ -7,7 +7,7 @@ namespace Veldetec.CalsaTo
 {
     public class ViewLocator : IDataTemplate
     {
-        public IControl Build(object data)
+        public Control Build(object? data)
         {
             // Maps a view model type to its view by swapping "ViewModel" for "View" in the full
             // name; every occurrence is replaced, namespace included.

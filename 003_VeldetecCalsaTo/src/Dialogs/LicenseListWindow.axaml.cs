@@ -10,4 +10,9 @@ public partial class LicenseListWindow : Window
         // Has no view model; the grid binds to whatever DataContext the caller assigns.
         InitializeComponent();
     }
+
+    private void InitializeComponent()
+    {
+        AvaloniaXamlLoader.Load(this);
+    }
 }

@@ -1,9 +1,7 @@
-using Veldetec.Raldezo.Dal.E_CN;
 using Veldetec.Raldezo.ServiceLayer;
 using Veldetec.Raldezo.ServiceLayer.WebCrawlers;
 using Veldetec.CalsaTo.ViewModels.WebTree;
 using Veldetec.CalsaTo.ViewModels.Base;
-using Veldetec.CalsaTo.Views.HomeView.DistributionView.Controllers;
 using Veldetec.Raldezo.Domain.Factories;
 using Avalonia.Threading;
 using Avalonia.Utilities;
@@ -15,6 +13,7 @@ using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Reactive;
+using System.Reactive.Linq;
 using System.Reactive.Subjects;
 using System.Reactive.Concurrency;
 using System.Windows.Input;

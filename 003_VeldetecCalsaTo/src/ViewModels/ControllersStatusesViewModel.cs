@@ -1,14 +1,12 @@
 using Veldetec.Raldezo.Dal.FireBird;
 using Veldetec.Raldezo.ECNProtocol.Operations;
 using Veldetec.Raldezo.ECNProtocol.Responses;
-using Veldetec.Raldezo.Domain.Operations.CommandGroups.GuardAndAlarmControl;
 using Veldetec.Raldezo.Domain.Operations.CommandGroups.UsersDatabase;
 using Veldetec.Raldezo.Domain.Operations.CommandGroups.WorkingTimeSchedules;
 using Veldetec.Raldezo.ServiceLayer;
 using Veldetec.CalsaTo.Dialogs;
 using Veldetec.CalsaTo.ViewModels.Base;
 using Veldetec.CalsaTo.ViewModels.WebTree;
-using Veldetec.CalsaTo.Views.FloorPlan;
 using Veldetec.Shared.Helpers;
 
 using CommunityToolkit.Mvvm.ComponentModel;
@@ -258,7 +256,7 @@ namespace Veldetec.CalsaTo.ViewModels
 				}
 
 				// The schedule is copied to the clipboard instead of being shown in the window.
-				await Avalonia.Application.Current.Clipboard.SetTextAsync(sb.ToString());
+				await ((Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!).MainWindow!.Clipboard!.SetTextAsync(sb.ToString());
 
 				await MessageBox.Avalonia.MessageBoxManager.GetMessageBoxStandardWindow(
 					new MessageBoxStandardParams
@@ -537,7 +535,7 @@ namespace Veldetec.CalsaTo.ViewModels
 								TableNumber = (byte)timezone.TimezoneId,
 								DayOfWeek = day,
 								IntervalNumber = E_CNIntervalNumber.Interval_1,
-								IntervalState = E_CNOperation.WorkingTimeSchedulesSubsystem.IntervalState.NotUsed
+								IntervalState = E_CNOperation.WorkingTimeSchedulesSubsystem.IntervalState.Inactive
 							};
 
 							await SelectedController!.SetIntervalState(deactivateIntervalRequest);
@@ -562,7 +560,7 @@ namespace Veldetec.CalsaTo.ViewModels
 								TableNumber = (byte)timezone.TimezoneId,
 								DayOfWeek = day,
 								IntervalNumber = E_CNIntervalNumber.Interval_1,
-								IntervalState = E_CNOperation.WorkingTimeSchedulesSubsystem.IntervalState.Used
+								IntervalState = E_CNOperation.WorkingTimeSchedulesSubsystem.IntervalState.Active
 							};
 
 							SetIntervalTimeRequest startTimeRequest = new SetIntervalTimeRequest

@@ -13,6 +13,7 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using Quartz;
 using ReactiveUI;
+using System.Reactive.Linq;
 
 namespace Veldetec.CalsaTo.ViewModels;
 

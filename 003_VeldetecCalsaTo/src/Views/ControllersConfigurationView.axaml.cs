@@ -42,7 +42,7 @@ namespace Veldetec.CalsaTo.Views
             });
         }
 
-        private async Task DoShowDialogAsync(InteractionContext<WebTreeViewModel, string> interaction)
+        private async Task DoShowDialogAsync(IInteractionContext<WebTreeViewModel, string> interaction)
         {
             var dialog = new WebTreeWindow();
             dialog.DataContext = interaction.Input;

@@ -36,7 +36,7 @@ namespace Veldetec.CalsaTo.Views
                 , Avalonia.Threading.DispatcherPriority.Normal);
             });
         }
-        private async Task DoShowDialogAsync(InteractionContext<InputBoxViewModel, bool> interaction)
+        private async Task DoShowDialogAsync(IInteractionContext<InputBoxViewModel, bool> interaction)
         {
             var dialogMainWindow = new InputBoxView()
             {

@@ -47,7 +47,7 @@ namespace Veldetec.CalsaTo.Views
             });
         }
 
-        private async Task DoShowDatabaseSettingsDialogAsync(InteractionContext<DatabaseSettingsViewModel, string?> interaction)
+        private async Task DoShowDatabaseSettingsDialogAsync(IInteractionContext<DatabaseSettingsViewModel, string?> interaction)
         {
             var dialog = new DatabaseSettingsWindow
             {
@@ -62,7 +62,7 @@ namespace Veldetec.CalsaTo.Views
             interaction.SetOutput(result);
         }
 
-        private async Task DoShowLicenseDialogAsync(InteractionContext<LicenseListViewModel, string?> interaction)
+        private async Task DoShowLicenseDialogAsync(IInteractionContext<LicenseListViewModel, string?> interaction)
         {
             var window = new LicenseListWindow
             {
@@ -76,7 +76,7 @@ namespace Veldetec.CalsaTo.Views
 
         private Window GetWindow()
         {
-            IControl? parent = Parent;
+            Avalonia.StyledElement? parent = Parent;
             // Walks up the visual parents until a Window is found; throws if the control is not
             // hosted in a Window.
             while (!(parent is Window))

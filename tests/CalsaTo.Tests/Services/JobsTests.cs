@@ -13,6 +13,7 @@ namespace CalsaTo.Tests.Services;
 /// The registered scheduler with its three jobs, started as the program starts it, against the
 /// controller stand-in and the database.
 /// </summary>
+[Collection("Scheduler")]
 public class JobsTests : IAsyncLifetime
 {
     private readonly ServiceContainer _services = new(builder => builder.RegisterJobs());
