@@ -11,6 +11,7 @@ dotnet build CalsaTo.slnx
 pc=calsato-pc dev=calsato-eth130
 cleanup() {
   [ -n "${standin:-}" ] && kill "$standin" 2>/dev/null || true
+  [ -n "${relays:-}" ] && kill $relays 2>/dev/null || true
   ip netns del "$pc" 2>/dev/null || true
   ip netns del "$dev" 2>/dev/null || true
 }
@@ -28,8 +29,13 @@ ip -n "$pc" link set calsato-veth0 up
 ip -n "$dev" link set calsato-veth1 up
 ip -n "$pc" route add default dev calsato-veth0
 ip netns exec "$dev" dotnet stubs/Eth130StandIn/bin/Debug/net10.0/Eth130StandIn.dll --address 10.213.0.2 \
-  --bind 0.0.0.0 --broadcast-port 6000 --message 'DeviceDiscoveryRaldezo[ETH-130]' --channels 4101,4102 --addresses 1,2 &
+  --bind 0.0.0.0 --broadcast-port 6000 --message 'DeviceDiscoveryRaldezo[ETH-130]' --channels 4001,4002 --addresses 1,2 &
 standin=$!
+# The tests in the namespace reach Firebird on their own 127.0.0.1:3050 through a unix socket.
+socat UNIX-LISTEN:/tmp/calsato-fb.sock,fork,unlink-early TCP:127.0.0.1:3050 &
+relays=$!
+ip netns exec "$pc" socat TCP-LISTEN:3050,bind=127.0.0.1,fork,reuseaddr UNIX-CONNECT:/tmp/calsato-fb.sock &
+relays="$relays $!"
 sleep 2
 
 dotnet test CalsaTo.slnx --no-build --filter 'Category!=Discovery'

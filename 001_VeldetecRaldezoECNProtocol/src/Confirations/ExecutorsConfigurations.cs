@@ -6,7 +6,7 @@ namespace Veldetec.Raldezo.ECNProtocol.Confirations;
 /// </summary>
 public class ExecutorsConfigurations
 {
-    public int UdpTimeoutMs { get; set; } = 500;
-    public int SerialPortTimeoutMs { get; set; } = 500;
+    public int UdpTimeoutMs { get; set; } = 1000;
+    public int SerialPortTimeoutMs { get; set; } = 1000;
     public int SerialPortBaudRate { get; set; } = 38400;
 }

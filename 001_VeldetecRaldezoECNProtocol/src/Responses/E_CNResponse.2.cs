@@ -49,8 +49,8 @@ public class E_CNResponse<T> : RawE_CNResponse
     public E_CNResponseMessage? Error { get; init; }
 
     /// <summary>
-    /// Success here depends on Content, not on ResponseMessage. A zero-status reply without Content
-    /// still reports false.
+    /// Success needs a zero-status reply and Content. Content alone can't tell, since a value type
+    /// such as bool or byte is never null.
     /// </summary>
-    public bool IsSuccess => IsAnswerReceived && Content is not null;
+    public bool IsSuccess => IsAnswerReceived && ResponseMessage is not null && Content is not null;
 }

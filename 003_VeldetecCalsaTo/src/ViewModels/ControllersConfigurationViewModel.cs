@@ -65,33 +65,27 @@ namespace Veldetec.CalsaTo.ViewModels
                 }
             });
 
-            // Raised off the UI thread, so the collection is changed through the dispatcher. The
-            // duplicate check runs before the post, so two quick events for one device can both
-            // pass it and add it twice.
+            // Raised off the UI thread, so the collection is changed through the dispatcher. Both
+            // checks run inside the post, after the changes posted before them, and both match on
+            // DeviceId, the view model's Id, so a reload leaves each controller in once.
             _controllersModel.ControllerAdded += (sender, args) =>
             {
-                if (!WorkingControllers.Any(x => x.Id == args.Controller.DeviceId))
+                Dispatcher.UIThread.Post(() =>
                 {
-                    Dispatcher.UIThread.Post(() =>
+                    if (!WorkingControllers.Any(x => x.Id == args.Controller.DeviceId))
                     {
                         var vm = new E_CNViewModel(args.Controller, _dbContext.Devices);
                         WorkingControllers.Add(vm);
-                    }, DispatcherPriority.Normal);
-                }
+                    }
+                }, DispatcherPriority.Normal);
             };
-            // Matches on CtrlId, while additions match on DeviceId.
             _controllersModel.ControllerRemoved += (sender, args) =>
             {
-                if (WorkingControllers.Any(x => x.Id == args.Controller.CtrlId))
+                Dispatcher.UIThread.Post(() =>
                 {
-                    Dispatcher.UIThread.Post(() =>
-                    {
-                        // Searched again inside the post because the collection may have changed
-                        // since the check; SingleOrDefault throws if two entries share the id.
-                        var vm = WorkingControllers.SingleOrDefault(x => x.Id == args.Controller.CtrlId);
-                        WorkingControllers.Remove(vm);
-                    }, DispatcherPriority.Normal);
-                }
+                    var vm = WorkingControllers.SingleOrDefault(x => x.Id == args.Controller.DeviceId);
+                    WorkingControllers.Remove(vm);
+                }, DispatcherPriority.Normal);
             };
         }
 

@@ -54,31 +54,27 @@ namespace Veldetec.CalsaTo.ViewModels
 			controllersModel.ControllerAdded += (sender, args) =>
 			{
 				// Events may come from a thread other than the UI thread, so the collection is
-				// only changed through the dispatcher. The id check runs before the post and again
-				// only on the add side, so two quick events for the same controller can both pass
-				// and add it twice.
-				if (!WorkingControllers.Any(x => x.Id == args.Controller!.CtrlId))
-					Avalonia.Threading.Dispatcher.UIThread.Post(
-						() =>
+				// only changed through the dispatcher. Both checks run inside the post, after the
+				// changes posted before them, and match on DeviceId, the view model's Id.
+				Avalonia.Threading.Dispatcher.UIThread.Post(
+					() =>
+					{
+						if (!WorkingControllers.Any(x => x.Id == args.Controller!.DeviceId))
 						{
-
 							var vm = new E_CNViewModel(args.Controller!, _dbContext.Devices);
 							WorkingControllers.Add(vm);
-						}, Avalonia.Threading.DispatcherPriority.Normal);
+						}
+					}, Avalonia.Threading.DispatcherPriority.Normal);
 			};
 			controllersModel.ControllerRemoved += (sender, args) =>
 			{
-				// The removal is posted, so by the time it runs the entry may already be gone;
-				// SingleOrDefault then gives null and Remove does nothing. Two entries with the
-				// same id would make SingleOrDefault throw.
-				if (WorkingControllers.Any(x => x.Id == args.Controller!.CtrlId))
-					Avalonia.Threading.Dispatcher.UIThread.Post(
-						() =>
-						{
-							var controllerToRemove = WorkingControllers.SingleOrDefault(x => x.Id == args.Controller!.CtrlId);
-							WorkingControllers.Remove(controllerToRemove);
+				Avalonia.Threading.Dispatcher.UIThread.Post(
+					() =>
+					{
+						var controllerToRemove = WorkingControllers.SingleOrDefault(x => x.Id == args.Controller!.DeviceId);
+						WorkingControllers.Remove(controllerToRemove);
 
-						}, Avalonia.Threading.DispatcherPriority.Normal);
+					}, Avalonia.Threading.DispatcherPriority.Normal);
 			};
 		}
 

@@ -33,6 +33,11 @@ namespace Veldetec.CalsaTo.ViewModels
         [ObservableProperty] private string _resultConnectionColor;
 
         private readonly IConnectionStringProvider _connectionStringProvider;
+
+        /// <summary>
+        /// The address is asked for only of a remote server.
+        /// </summary>
+        partial void OnSelectedServerTypeChanged(ServerType value) => AddressIsVisible = value == ServerType.Remote;
         public event EventHandler OnRequestClose;
 
         [RelayCommand]

@@ -26,7 +26,19 @@ namespace CalsaTo.Tests.App;
 public sealed class AppContainer : IDisposable
 {
     public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<Veldetec.CalsaTo.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+
+    /// <summary>
+    /// The program's App with a desktop lifetime, as the program runs, that is never started.
+    /// </summary>
+    public class TestApp : Veldetec.CalsaTo.App
+    {
+        public override void RegisterServices()
+        {
+            ApplicationLifetime = Ui.Lifetime;
+            base.RegisterServices();
+        }
+    }
 
     public AppContainer()
     {

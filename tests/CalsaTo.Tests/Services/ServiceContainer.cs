@@ -16,15 +16,14 @@ using Veldetec.Shared.Options;
 namespace CalsaTo.Tests.Services;
 
 /// <summary>
-/// A fresh Firebird database made from the shipped schema (the server that tools/firebird.sh
-/// starts), and the parts' registrations joined as Bootstrapper joins them, over a settings file
-/// of the test's own.
+/// A fresh Firebird database made from the shipped schema, on the server that tools/firebird.sh
+/// starts.
 /// </summary>
-public sealed class ServiceContainer : IDisposable, ILogEventSink
+public sealed class TestDatabase : IDisposable
 {
     public static string Password => Environment.GetEnvironmentVariable("FIREBIRD_PASSWORD") ?? "masterkey";
 
-    public ServiceContainer(Action<ContainerBuilder>? register = null)
+    public TestDatabase()
     {
         DatabaseFile = $"/tmp/calsato-test-{Guid.NewGuid():N}.fdb";
         ConnectionString = new FbConnectionStringBuilder
@@ -37,7 +36,44 @@ public sealed class ServiceContainer : IDisposable, ILogEventSink
         var batch = new FbBatchExecution(new FbConnection(ConnectionString));
         batch.AppendSqlStatements(script);
         batch.Execute();
+    }
 
+    public string DatabaseFile { get; }
+    public string ConnectionString { get; }
+
+    public async Task ExecuteAsync(string sql)
+    {
+        await using var connection = new FbConnection(ConnectionString);
+        await connection.OpenAsync();
+        await using var command = new FbCommand(sql, connection);
+        await command.ExecuteNonQueryAsync();
+    }
+
+    public async Task<object?> ScalarAsync(string sql)
+    {
+        await using var connection = new FbConnection(ConnectionString);
+        await connection.OpenAsync();
+        await using var command = new FbCommand(sql, connection);
+        return await command.ExecuteScalarAsync();
+    }
+
+    public void Dispose()
+    {
+        FbConnection.ClearAllPools();
+        File.Delete(DatabaseFile);
+    }
+}
+
+/// <summary>
+/// A test database and the parts' registrations joined as Bootstrapper joins them, over a settings
+/// file of the test's own.
+/// </summary>
+public sealed class ServiceContainer : IDisposable, ILogEventSink
+{
+    private readonly TestDatabase _database = new();
+
+    public ServiceContainer(Action<ContainerBuilder>? register = null)
+    {
         SettingsFile = Path.Combine(Path.GetTempPath(), $"calsato-test-{Guid.NewGuid():N}.json");
         File.WriteAllText(SettingsFile, $$"""{ "DataAccess": { "ConnectionString": "{{ConnectionString}}" } }""");
         var configuration = new ConfigurationBuilder().AddJsonFile(SettingsFile).Build();
@@ -64,8 +100,8 @@ public sealed class ServiceContainer : IDisposable, ILogEventSink
         Container = builder.Build();
     }
 
-    public string DatabaseFile { get; }
-    public string ConnectionString { get; }
+    public string DatabaseFile => _database.DatabaseFile;
+    public string ConnectionString => _database.ConnectionString;
     public string SettingsFile { get; }
     public IContainer Container { get; }
     public List<string> Log { get; } = new();
@@ -74,21 +110,9 @@ public sealed class ServiceContainer : IDisposable, ILogEventSink
 
     public FireBirdContext Db => Container.Resolve<FireBirdContext>();
 
-    public async Task ExecuteAsync(string sql)
-    {
-        await using var connection = new FbConnection(ConnectionString);
-        await connection.OpenAsync();
-        await using var command = new FbCommand(sql, connection);
-        await command.ExecuteNonQueryAsync();
-    }
+    public Task ExecuteAsync(string sql) => _database.ExecuteAsync(sql);
 
-    public async Task<object?> ScalarAsync(string sql)
-    {
-        await using var connection = new FbConnection(ConnectionString);
-        await connection.OpenAsync();
-        await using var command = new FbCommand(sql, connection);
-        return await command.ExecuteScalarAsync();
-    }
+    public Task<object?> ScalarAsync(string sql) => _database.ScalarAsync(sql);
 
     public void Emit(LogEvent logEvent)
     {
@@ -99,8 +123,7 @@ public sealed class ServiceContainer : IDisposable, ILogEventSink
     public void Dispose()
     {
         Container.Dispose();
-        FbConnection.ClearAllPools();
-        File.Delete(DatabaseFile);
+        _database.Dispose();
         File.Delete(SettingsFile);
     }
 }

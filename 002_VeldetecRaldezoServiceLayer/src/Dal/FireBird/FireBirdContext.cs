@@ -9,6 +9,11 @@ namespace Veldetec.Raldezo.Dal.FireBird;
 public class FireBirdContext
 {
     private readonly IConnectionStringProvider _connectionStringProvider;
+    /// <summary>
+    /// Writes go one at a time: an edit in a grid sends an update per change, and two at once to
+    /// one row would conflict.
+    /// </summary>
+    private readonly SemaphoreSlim _writeLock = new(1, 1);
 
     public FireBirdContext(IConnectionStringProvider connectionStringProvider)
     {
@@ -35,9 +40,17 @@ public class FireBirdContext
 
     internal async Task<int> ExecuteAsync(string sql, params (string Name, object? Value)[] parameters)
     {
-        await using var connection = await OpenAsync();
-        await using var command = Command(connection, sql, parameters);
-        return await command.ExecuteNonQueryAsync();
+        await _writeLock.WaitAsync();
+        try
+        {
+            await using var connection = await OpenAsync();
+            await using var command = Command(connection, sql, parameters);
+            return await command.ExecuteNonQueryAsync();
+        }
+        finally
+        {
+            _writeLock.Release();
+        }
     }
 
     internal async Task<List<T>> QueryAsync<T>(string sql, Func<FbDataReader, T> read, params (string Name, object? Value)[] parameters)

@@ -139,10 +139,10 @@ public class E_CNViewModel : ReactiveObject
     public async Task<E_CNResponse> SetIntervalState(SetIntervalStateRequest request) => await _device.SetIntervalState(request);
 
     /// <summary>
-    /// Returns the raw response bytes of the last event as a hex string.
+    /// Returns the raw response bytes of the last event as a hex string, or says there is none.
     /// </summary>
     public async Task<string> GetLastEventAsync()
-      => (await _device.GetLastEvent()).RawResponse.ToHex();
+      => (await _device.GetLastEvent())?.RawResponse.ToHex() ?? "События отсутствуют";
 
     /// <summary>
     /// One hex string per event, in the order the device returns them.

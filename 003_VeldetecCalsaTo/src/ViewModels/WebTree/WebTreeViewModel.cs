@@ -148,27 +148,32 @@ public partial class WebTreeViewModel : ViewModelBase
     /// </summary>
     private async Task UpdateWebTreeAsync()
     {
-        await Task.Run(() =>
-            {
-                // Roots and the child collections are filled from a pool thread, not the UI
-                // thread.
-                Roots = new();
-                _progressReporter!.Report("Поиск контроллеров...");
-                var myComputer = new WebTreeRootViewModel
+        var myComputer = new WebTreeRootViewModel
+        {
+            Name = "Мой компьютер",
+        };
+        try
+        {
+            await Task.Run(() =>
                 {
-                    Name = "Мой компьютер",
-                };
-                Roots.Add(myComputer);
-                // Network and serial searches run side by side and both add to the same
-                // InterfaceConverters collection, so entry order varies between runs.
-                Task.WaitAll(
-                    LoadUpdWebAsync(myComputer),
-                    LoadSerialPortWebAsync(myComputer)
-                );
-                // Task.WaitAll rethrows a crawler failure as AggregateException, so this line then
-                // never runs and the task is not observed.
-                _progressReporter!.Report("Поиск завершён");
-            });
+                    // The tree is filled from a pool thread while it is not yet bound.
+                    _progressReporter!.Report("Поиск контроллеров...");
+                    // Network and serial searches run side by side and both add to the same
+                    // InterfaceConverters collection, so entry order varies between runs.
+                    Task.WaitAll(
+                        LoadUpdWebAsync(myComputer),
+                        LoadSerialPortWebAsync(myComputer)
+                    );
+                    // Task.WaitAll rethrows a crawler failure as AggregateException, so this line
+                    // then never runs and the task is not observed.
+                    _progressReporter!.Report("Поиск завершён");
+                });
+        }
+        finally
+        {
+            // Avalonia changes a bound collection only on the UI thread, where this await resumes.
+            Roots = new() { myComputer };
+        }
     }
 
     /// <summary>
