@@ -45,7 +45,7 @@ namespace Veldetec.CalsaTo.ViewModels
         {
             var filePicker = new OpenFileDialog();
             filePicker.Filters?.Add(new FileDialogFilter { Name = "База данных", Extensions = { "gdb" } });
-            string[]? result = await filePicker.ShowAsync(new());
+            string[]? result = await filePicker.ShowAsync(((Avalonia.Controls.ApplicationLifetimes.IClassicDesktopStyleApplicationLifetime)Avalonia.Application.Current!.ApplicationLifetime!).MainWindow!);
 
             // Proceeds only when the dialog returned a non-empty first path; a cancelled dialog
             // leaves Path unchanged.
