@@ -37,6 +37,11 @@ relays=$!
 ip netns exec "$pc" socat TCP-LISTEN:3050,bind=127.0.0.1,fork,reuseaddr UNIX-CONNECT:/tmp/calsato-fb.sock &
 relays="$relays $!"
 sleep 2
+# One discovery, one config-port ping and one controller ping first, so that the stand-in's first
+# answers come within the crawlers' 0.1 s windows.
+for probe in "6000 DeviceDiscoveryRaldezo[ETH-130]" "7001 \x01\x00" "4001 \x02010A01010100\x03"; do
+  printf "${probe#* }" | ip netns exec "$pc" socat -T1 - "UDP:10.213.0.2:${probe%% *}" >/dev/null || true
+done
 
 dotnet test CalsaTo.slnx --no-build --filter 'Category!=Discovery'
 ip netns exec "$pc" env CALSATO_NETNS_ETH130=10.213.0.2 dotnet test CalsaTo.slnx --no-build --filter 'Category=Discovery'

@@ -66,12 +66,13 @@ public sealed class MainScreenTests : IAsyncLifetime
         _app.Resolve<IConnectionStringProvider>().SaveConnectionString(_database.ConnectionString);
         var main = Main();
         DatabaseSettingsViewModel? dialog = null;
-        string? good = null, bad = null;
+        string? path = null, good = null, bad = null;
         main.ShowDialogDatabaseSettings.RegisterHandler(async context =>
         {
             dialog = context.Input;
             var closed = false;
             dialog.OnRequestClose += (_, _) => closed = true;
+            path = dialog.Path;
             await dialog.CheckConnectionCommand.ExecuteAsync(null);
             good = dialog.ResultConnectionColor;
             dialog.Path = "/tmp/calsato-missing.fdb";
@@ -85,7 +86,7 @@ public sealed class MainScreenTests : IAsyncLifetime
 
         await main.OpenDatabaseSettingsCommandCommand.ExecuteAsync(null);
 
-        Assert.Equal((_database.DatabaseFile, "127.0.0.1", "3050", "SYSDBA"), (_database.DatabaseFile, dialog!.Address, dialog.Port, dialog.Username));
+        Assert.Equal((_database.DatabaseFile, "127.0.0.1", "3050", "SYSDBA"), (path, dialog!.Address, dialog.Port, dialog.Username));
         Assert.Equal(("Green", "Red"), (good, bad));
         Assert.True(dialog.AddressIsVisible);
         Assert.Contains("calsato-missing.fdb", _app.Resolve<IConnectionStringProvider>().ConnectionString);
@@ -150,7 +151,9 @@ public sealed class MainScreenTests : IAsyncLifetime
         var window = new MainWindow { DataContext = _app.Resolve<MainWindowViewModel>() };
         window.Show();
         var main = _app.Resolve<MainWindowViewModel>().Main;
+        // Both views take their dialog handlers a second after they load, and are disabled until then.
         await Ui.WaitFor(() => main.ConnectionStatusColor == "Orange" &&
+            window.GetVisualDescendants().OfType<Veldetec.CalsaTo.Views.MainView>().Single().IsEnabled &&
             window.GetVisualDescendants().OfType<Veldetec.CalsaTo.Views.ControllersConfigurationView>().Single().IsEnabled);
         var settingsButton = window.GetVisualDescendants().OfType<Button>().Single(b => Equals(b.Content, "Настроить"));
         Assert.True(settingsButton.IsVisible);

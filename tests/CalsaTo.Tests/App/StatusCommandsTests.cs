@@ -18,6 +18,7 @@ public sealed class StatusCommandsFixture : IDisposable
 {
     public StatusCommandsFixture()
     {
+        Host = new StandInHost(StandIn);
         Port = Host.StartUdp("127.0.0.1", 0);
         Database.ExecuteAsync($"INSERT INTO DEVICES VALUES (1, 1, 'Вход', 'Mode=Eth130;Hub=127.0.0.1;Channel={Port};Controller=1')").Wait();
         Database.ExecuteAsync("INSERT INTO TIMEZONES VALUES (2, 5, '08:15:00', '17:30:00')").Wait();
@@ -36,8 +37,7 @@ public sealed class StatusCommandsFixture : IDisposable
 
     public TestDatabase Database { get; } = new();
     public ControllerStandIn StandIn { get; } = new(1, "2.1.0.9", "0A0B0C0D");
-    public StandInHost Host => _host ??= new StandInHost(StandIn);
-    private StandInHost? _host;
+    public StandInHost Host { get; }
     public int Port { get; }
     public AppContainer App { get; } = new();
     public MainViewModel Main { get; }

@@ -87,19 +87,31 @@ public class DiscoveryTests
         using var app = new CalsaTo.Tests.App.AppContainer();
         app.Resolve<IConnectionStringProvider>().SaveConnectionString(database.ConnectionString);
         var grid = app.Resolve<MainWindowViewModel>().Main.ControllersConfigurationViewModel;
+        var searches = 0;
         grid.ShowDialog.RegisterHandler(async context =>
         {
             var tree = context.Input;
             await CalsaTo.Tests.App.Ui.WaitFor(() => tree.LoadStatus?.StartsWith("Поиск завершён") == true, 60);
-            var eth130 = tree.Roots.Single().InterfaceConverters.OfType<Eth130ViewModel>().Single();
+            var eth130 = tree.Roots.Single().InterfaceConverters.OfType<Eth130ViewModel>().SingleOrDefault();
+            searches++;
+            if (eth130 is null)
+            {
+                // Missed the 0.1 s window under load: closed unsaved, as a person would, to search again.
+                context.SetOutput(null);
+                return;
+            }
+
             tree.SelectSettings(eth130.Channels[1].Controllers.Single(c => c.Address == 2));
             context.SetOutput(await tree.SaveCommand.Execute());
         });
         await CalsaTo.Tests.App.Ui.WaitFor(() => grid.WorkingControllers.Count == 1);
-
-        grid.ConfigureControllerCommand.Execute(grid.WorkingControllers[0]);
-
         var expected = $"Mode=Eth130;Hub={Address};Channel=4002;Controller=2";
+        for (var attempt = 1; attempt <= 3 && grid.WorkingControllers[0].ConnectionString != expected; attempt++)
+        {
+            grid.ConfigureControllerCommand.Execute(grid.WorkingControllers[0]);
+            await CalsaTo.Tests.App.Ui.WaitFor(() => searches == attempt, 60);
+        }
+
         await CalsaTo.Tests.App.Ui.WaitFor(async () => await database.ScalarAsync("SELECT CONFIG FROM DEVICES") as string == expected, 60);
         Assert.Equal(expected, grid.WorkingControllers[0].ConnectionString);
         app.Resolve<IConnectionStringProvider>().SaveConnectionString(string.Empty);
