@@ -117,6 +117,36 @@ public class DiscoveryTests
         app.Resolve<IConnectionStringProvider>().SaveConnectionString(string.Empty);
     }
 
+    /// <summary>
+    /// Settings typed into the connection dialog with "COM порт" chosen are saved as a serial
+    /// connection.
+    /// </summary>
+    [NetnsAvaloniaFact]
+    public async Task ConnectionDialog_ComPortChosen_SavesSerialMode()
+    {
+        using var database = new TestDatabase();
+        await database.ExecuteAsync($"INSERT INTO DEVICES VALUES (1, 5, 'Вход', 'Mode=Eth130;Hub={Address};Channel=4002;Controller=2')");
+        using var app = new CalsaTo.Tests.App.AppContainer();
+        app.Resolve<IConnectionStringProvider>().SaveConnectionString(database.ConnectionString);
+        var grid = app.Resolve<MainWindowViewModel>().Main.ControllersConfigurationViewModel;
+        grid.ShowDialog.RegisterHandler(async context =>
+        {
+            var tree = context.Input;
+            await CalsaTo.Tests.App.Ui.WaitFor(() => tree.LoadStatus?.StartsWith("Поиск завершён") == true, 60);
+            (tree.SerialPortName, tree.ControllerNumber) = ("/tmp/ecn-host", "3");
+            // The radio group unchecks UDP as it checks COM порт.
+            (tree.IsUdpMode, tree.IsSerialPortMode) = (false, true);
+            context.SetOutput(await tree.SaveCommand.Execute());
+        });
+        await CalsaTo.Tests.App.Ui.WaitFor(() => grid.WorkingControllers.Count == 1);
+
+        grid.ConfigureControllerCommand.Execute(grid.WorkingControllers[0]);
+
+        var expected = $"Mode=SerialPort;Hub={Address};Channel=4002;Controller=3;Port=/tmp/ecn-host";
+        await CalsaTo.Tests.App.Ui.WaitFor(async () => await database.ScalarAsync("SELECT CONFIG FROM DEVICES") as string == expected, 60);
+        app.Resolve<IConnectionStringProvider>().SaveConnectionString(string.Empty);
+    }
+
     [NetnsFact]
     public async Task WebOperator_GetAllControllers_BroadcastReachesEth130()
     {

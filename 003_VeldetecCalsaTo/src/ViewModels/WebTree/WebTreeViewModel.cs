@@ -62,6 +62,19 @@ public partial class WebTreeViewModel : ViewModelBase
     [ObservableProperty]
     private bool _isSerialPortMode;
 
+    // The radio buttons set the flags; the one checked gives the mode SaveCommand saves.
+    partial void OnIsUdpModeChanged(bool value)
+    {
+        if (value)
+            ConnectionMode = ConnectionMode.Eth130;
+    }
+
+    partial void OnIsSerialPortModeChanged(bool value)
+    {
+        if (value)
+            ConnectionMode = ConnectionMode.SerialPort;
+    }
+
     public ReactiveCommand<Unit, string> SaveCommand { get; }
 
     public ICommand SelectControllerCommand { get; }
