@@ -35,9 +35,14 @@ namespace Veldetec.CalsaTo.ViewModels
         private readonly IConnectionStringProvider _connectionStringProvider;
 
         /// <summary>
-        /// The address is asked for only of a remote server.
+        /// The address is asked for only of a remote server; the local one is reached on loopback.
         /// </summary>
-        partial void OnSelectedServerTypeChanged(ServerType value) => AddressIsVisible = value == ServerType.Remote;
+        partial void OnSelectedServerTypeChanged(ServerType value)
+        {
+            AddressIsVisible = value == ServerType.Remote;
+            if (value == ServerType.Local && Address != "localhost")
+                Address = "127.0.0.1";
+        }
         public event EventHandler OnRequestClose;
 
         [RelayCommand]

@@ -3,6 +3,7 @@ using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
 using CalsaTo.Tests.Services;
+using FirebirdSql.Data.FirebirdClient;
 using Veldetec.CalsaTo;
 using Veldetec.CalsaTo.UsefulClass;
 using Veldetec.CalsaTo.ViewModels;
@@ -91,6 +92,30 @@ public sealed class MainScreenTests : IAsyncLifetime
         Assert.True(dialog.AddressIsVisible);
         Assert.Contains("calsato-missing.fdb", _app.Resolve<IConnectionStringProvider>().ConnectionString);
         await Ui.WaitFor(() => main.ConnectionStatusColor == "Red");
+    }
+
+    [AvaloniaFact]
+    public async Task SettingsDialog_LocalServer_ConnectsAndSavesLoopback()
+    {
+        var provider = _app.Resolve<IConnectionStringProvider>();
+        provider.SaveConnectionString(new FbConnectionStringBuilder(_database.ConnectionString) { DataSource = "" }.ToString());
+        var main = Main();
+        DatabaseSettingsViewModel? dialog = null;
+        main.ShowDialogDatabaseSettings.RegisterHandler(async context =>
+        {
+            dialog = context.Input;
+            dialog.OnRequestClose += (_, _) => { };
+            dialog.SelectedServerType = ServerType.Local;
+            await dialog.CheckConnectionCommand.ExecuteAsync(null);
+            dialog.AcceptCommand.Execute(null);
+            context.SetOutput(null!);
+        });
+
+        await main.OpenDatabaseSettingsCommandCommand.ExecuteAsync(null);
+
+        Assert.Equal("Подключение прошло успешно", dialog!.ResultConnection);
+        Assert.Equal("127.0.0.1", new FbConnectionStringBuilder(provider.ConnectionString).DataSource);
+        Assert.False(dialog.AddressIsVisible);
     }
 
     [AvaloniaFact]
