@@ -81,6 +81,8 @@ public class StatusCommandsTests : IClassFixture<StatusCommandsFixture>
         Assert.False(_vm.SetTimeCommand.CanExecute(null));
         await _app.SelectOnlineController();
         Assert.True(_vm.SetTimeCommand.CanExecute(null));
+        await _vm.SelectedController!.SetTimeAsync(new DateTime(2001, 2, 3, 4, 5, 6));
+        Assert.Equal(2001, _app.StandIn.Clock.Year);
 
         await _vm.SetTimeCommand.ExecuteAsync(null);
 

@@ -72,7 +72,6 @@ public class ProtocolRulesTests
         Assert.Equal("01", message.EventTypeHex);
         Assert.Equal("02", message.EventData[9]);
         Assert.Equal("11", message.EventData[0]);
-        Assert.Same(E_CNEventMessage.Empty, E_CNEventMessage.Empty);
     }
 
     [Fact]
