@@ -42,9 +42,9 @@ public class E_CNEventMessage : E_CNMessageBase
     public string EventNumberHex => EventNumberRaw.ToHex();
 
     /// <summary>
-    /// The hex text is parsed as int, so values above 7FFFFFFF throw OverflowException.
+    /// The eight hex characters are an unsigned number, so values above 7FFFFFFF stay positive.
     /// </summary>
-    public long EventNumber => int.Parse(EventNumberHex, NumberStyles.HexNumber);
+    public long EventNumber => long.Parse(EventNumberHex, NumberStyles.HexNumber);
 
     public byte[] EventTimeBytes => Payload.Data.GetRange(8, 15);
 

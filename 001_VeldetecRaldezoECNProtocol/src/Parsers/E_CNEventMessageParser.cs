@@ -17,12 +17,12 @@ public class E_CNEventMessageParser : E_CNMessageParser
     /// event number 13..20 is payload 0..7.
     /// </summary>
     private const int EventDataBlockStartIndex = 37;
-    private const int EventDataBlockLength = 10;
+    private const int EventDataBlockLength = 20;
     /// <summary>
-    /// This has the same start as the event data block, so the spare block overlaps it.
+    /// The spare block follows the event data block: frame 57..76 is payload 44..63.
     /// </summary>
-    private const int SpareDataBlockStartIndex = 37;
-    private const int SpareDataBlockLength = 10;
+    private const int SpareDataBlockStartIndex = 57;
+    private const int SpareDataBlockLength = 20;
 
     public static E_CNEventMessageParser Create(string headerBodyPayloadHex)
     {
@@ -50,7 +50,7 @@ public class E_CNEventMessageParser : E_CNMessageParser
     }
 
     /// <summary>
-    /// Inclusive end: 37 + 10 - 1 = 46.
+    /// Inclusive end: 37 + 20 - 1 = 56.
     /// </summary>
     private int EventDataBlockEndIndex => (EventDataBlockStartIndex + EventDataBlockLength) - 1;
 
@@ -103,7 +103,7 @@ public class E_CNEventMessageParser : E_CNMessageParser
 
 
     /// <summary>
-    /// This needs the frame to reach index 46. A shorter frame throws IndexOutOfRangeException.
+    /// This needs the frame to reach index 56. A shorter frame throws IndexOutOfRangeException.
     /// </summary>
     public byte[] EventDataBlock => GetBytesRange(EventDataBlockStartIndex, EventDataBlockEndIndex);
 

@@ -65,6 +65,7 @@ public class ProtocolRulesTests
         var response = new E_CNResponse(Frame("010002070100" + payload));
 
         var message = new E_CNEventMessage(response.ResponseMessage!);
+        var parser = E_CNEventMessageParser.Create(Frame("010002070100" + payload));
 
         Assert.Equal(42, message.EventNumber);
         Assert.Equal(time, message.EventTime);
@@ -72,6 +73,7 @@ public class ProtocolRulesTests
         Assert.Equal("01", message.EventTypeHex);
         Assert.Equal("02", message.EventData[9]);
         Assert.Equal("11", message.EventData[0]);
+        Assert.Equal("02000000000000000011", parser.EventDataBlockHex);
     }
 
     [Fact]
