@@ -34,6 +34,7 @@ public class SerialPortCrawler
                 serialPorts.Add(serialPort);
             }
             catch (FileNotFoundException){}
+            catch (UnauthorizedAccessException){}
         }
         return serialPorts;
     }
