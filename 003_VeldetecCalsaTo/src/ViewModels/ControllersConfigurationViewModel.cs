@@ -49,9 +49,6 @@ namespace Veldetec.CalsaTo.ViewModels
             _dbContext = dbContext;
 
             ShowDialog = new Interaction<WebTreeViewModel, string?>();
-            // Replaces the collection passed to the constructor, so the caller's collection is not
-            // the one the events keep updated.
-            WorkingControllers = new ObservableCollection<E_CNViewModel>();
             // Opens the network browser dialog for the chosen controller; a null result means
             // cancelled and keeps the current connection string.
             ConfigureControllerCommand = ReactiveCommand.CreateFromTask<E_CNViewModel>(async item =>

@@ -98,14 +98,21 @@ namespace Veldetec.CalsaTo.ViewModels
         private void Accept()
         {
             // Built the same way as in CheckConnection, so a setting that tested successfully is
-            // what gets saved; int.Parse throws here on a non-numeric Port.
+            // what gets saved; a non-numeric Port is reported in red and nothing is saved.
+            if (!int.TryParse(Port, out var port))
+            {
+                ResultConnectionColor = "Red";
+                ResultConnection = "Неверный порт: " + Port;
+                return;
+            }
+
             FbConnectionStringBuilder connectionString = new FbConnectionStringBuilder
             {
                 UserID = Username,
                 Password = Password,
                 Database = Path,
                 DataSource = Address,
-                Port = int.Parse(Port),
+                Port = port,
                 ServerType = FbServerType.Default
             };
 

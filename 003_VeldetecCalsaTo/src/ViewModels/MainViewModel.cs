@@ -160,7 +160,16 @@ public partial class MainViewModel : ViewModelBase
                     ButtonDbConfigVisible = false;
                     ConnectionStatusColor = "Green";
                     ConnectionStatus = "Подключение к базе данных настроено";
-                    await _controllersModel.LoadDevices();
+                    try
+                    {
+                        await _controllersModel.LoadDevices();
+                    }
+                    catch (Exception e)
+                    {
+                        // Not Green, so the next check loads the devices again.
+                        ConnectionStatusColor = "Red";
+                        ConnectionStatus = "Не удалось загрузить устройства: " + e.Message;
+                    }
                 }
                 break;
             case DBConnectionStatus.BadServerConnection:

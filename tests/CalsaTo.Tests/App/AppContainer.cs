@@ -25,8 +25,12 @@ namespace CalsaTo.Tests.App;
 /// </summary>
 public sealed class AppContainer : IDisposable
 {
-    public static AppBuilder BuildAvaloniaApp() =>
-        AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        // As Program.Main sets it before the app is built.
+        ReactiveUI.RxApp.DefaultExceptionHandler = new Veldetec.CalsaTo.ObservableExceptionHandler();
+        return AppBuilder.Configure<TestApp>().UseHeadless(new AvaloniaHeadlessPlatformOptions()).UseReactiveUI();
+    }
 
     /// <summary>
     /// The program's App with a desktop lifetime, as the program runs, that is never started.

@@ -2,11 +2,13 @@ using Avalonia.Controls;
 using Avalonia.Headless.XUnit;
 using Avalonia.Threading;
 using Avalonia.VisualTree;
+using System.Collections.ObjectModel;
 using CalsaTo.Tests.Services;
 using FirebirdSql.Data.FirebirdClient;
 using Veldetec.CalsaTo;
 using Veldetec.CalsaTo.UsefulClass;
 using Veldetec.CalsaTo.ViewModels;
+using Veldetec.CalsaTo.ViewModels.WebTree;
 using Veldetec.Raldezo.Dal;
 using Veldetec.Raldezo.ServiceLayer;
 
@@ -56,9 +58,22 @@ public sealed class MainScreenTests : IAsyncLifetime
         var controllers = _app.Resolve<ControllersService>().Controllers;
         Assert.Equal(new[] { "Вход", "Склад" }, main.ControllersConfigurationViewModel.WorkingControllers.Select(c => c.Name));
         Assert.Equal(new[] { "Вход", "Склад" }, main.ControllersStatusesViewModel.WorkingControllers.Select(c => c.Name));
+        Assert.Equal(new[] { "Вход", "Склад" }, _app.Resolve<ObservableCollection<E_CNViewModel>>().Select(c => c.Name));
         controllers.First().CardsCount = 5;
         Assert.Equal(5, main.ControllersStatusesViewModel.WorkingControllers.First().CardsCount);
         Assert.False(main.ButtonDbConfigVisible);
+    }
+
+    [AvaloniaFact]
+    public async Task DatabaseStatus_DeviceSettingsUnreadable_ShowsRedAndStillStartsJobs()
+    {
+        await _database.ExecuteAsync("UPDATE DEVICES SET CONFIG = 'Mode=Eth130;Controller=' WHERE ID = 2");
+        _app.Resolve<IConnectionStringProvider>().SaveConnectionString(_database.ConnectionString);
+        var main = Main();
+
+        await Ui.WaitFor(() => _app.Resolve<Quartz.IScheduler>().IsStarted);
+        Assert.Equal("Red", main.ConnectionStatusColor);
+        Assert.StartsWith("Не удалось загрузить устройства", main.ConnectionStatus);
     }
 
     [AvaloniaFact]
@@ -79,6 +94,10 @@ public sealed class MainScreenTests : IAsyncLifetime
             dialog.Path = "/tmp/calsato-missing.fdb";
             await dialog.CheckConnectionCommand.ExecuteAsync(null);
             bad = dialog.ResultConnectionColor;
+            dialog.Port = "";
+            dialog.AcceptCommand.Execute(null);
+            Assert.Equal((false, "Неверный порт: "), (closed, dialog.ResultConnection));
+            dialog.Port = "3050";
             dialog.SelectedServerType = ServerType.Remote;
             dialog.AcceptCommand.Execute(null);
             Assert.True(closed);
@@ -167,6 +186,13 @@ public sealed class MainScreenTests : IAsyncLifetime
 
         await Ui.WaitFor(async () => await _database.ScalarAsync("SELECT NAME || '|' || CONFIG FROM DEVICES WHERE ID = 2") as string
             == "Склад 2|Mode=SerialPort;Controller=12;Port=/dev/ttyS1");
+
+        // An edit while the database is down is not saved, and the program goes on.
+        _app.Resolve<IConnectionStringProvider>().SaveConnectionString(_database.ConnectionString.Replace(_database.DatabaseFile, "/tmp/calsato-missing.fdb"));
+        grid.WorkingControllers[1].Name = "Склад 3";
+        await Task.Delay(500);
+        Dispatcher.UIThread.RunJobs();
+        Assert.Equal("Склад 2", await _database.ScalarAsync("SELECT NAME FROM DEVICES WHERE ID = 2"));
     }
 
     [AvaloniaFact]

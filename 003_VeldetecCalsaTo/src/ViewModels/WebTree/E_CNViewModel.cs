@@ -54,7 +54,16 @@ public class E_CNViewModel : ReactiveObject
         {
             if (_device.CtrlId != -1)
             {
-                await _devicesRepository.UpdateConnectionSettingsAsync(_device.CtrlId, s.ConnectionString);
+                try
+                {
+                    await _devicesRepository.UpdateConnectionSettingsAsync(_device.CtrlId, s.ConnectionString);
+                }
+                catch (Exception e)
+                {
+                    // Handed to the program's handler for reactive errors, so a database that is down
+                    // does not end the program.
+                    RxApp.DefaultExceptionHandler.OnNext(e);
+                }
             }
         });
         this.WhenAnyValue(x => x.Name).Subscribe(n =>
@@ -66,7 +75,14 @@ public class E_CNViewModel : ReactiveObject
         {
             if (_device.CtrlId != -1)
             {
-                await _devicesRepository.UpdateNameAsync(_device.CtrlId, n.Name);
+                try
+                {
+                    await _devicesRepository.UpdateNameAsync(_device.CtrlId, n.Name);
+                }
+                catch (Exception e)
+                {
+                    RxApp.DefaultExceptionHandler.OnNext(e);
+                }
             }
         });
 
