@@ -42,13 +42,14 @@ public partial class WebTreeViewModel : ViewModelBase
             {
                 case ConnectionMode.Eth130:
                     _connectionMode = value;
-                    // The flags are never reset here, so after switching modes both IsUdpMode and
-                    // IsSerialPortMode can be true.
+                    // The other flag is cleared, so only one mode is ever checked.
                     IsUdpMode = true;
+                    IsSerialPortMode = false;
                     break;
                 case ConnectionMode.SerialPort:
                     _connectionMode = value;
                     IsSerialPortMode = true;
+                    IsUdpMode = false;
                     break;
                 default:
                     break;
@@ -172,15 +173,20 @@ public partial class WebTreeViewModel : ViewModelBase
                     // The tree is filled from a pool thread while it is not yet bound.
                     _progressReporter!.Report("Поиск контроллеров...");
                     // Network and serial searches run side by side and both add to the same
-                    // InterfaceConverters collection, so entry order varies between runs.
+                    // InterfaceConverters collection, under its lock, so entry order varies
+                    // between runs.
                     Task.WaitAll(
                         LoadUpdWebAsync(myComputer),
                         LoadSerialPortWebAsync(myComputer)
                     );
-                    // Task.WaitAll rethrows a crawler failure as AggregateException, so this line
-                    // then never runs and the task is not observed.
+                    // Task.WaitAll rethrows a crawler failure as AggregateException, which the
+                    // catch below reports in place of this line.
                     _progressReporter!.Report("Поиск завершён");
                 });
+        }
+        catch (Exception e)
+        {
+            _progressReporter!.Report("Поиск прерван: " + e.GetBaseException().Message);
         }
         finally
         {
@@ -201,7 +207,8 @@ public partial class WebTreeViewModel : ViewModelBase
         {
             // Names are numbered in discovery order from 0, e.g. "ETH-130 0", "ETH-130 1".
             var eth130VM = new Eth130ViewModel($"ETH-130 {counter++}", interfaceConverter);
-            web.InterfaceConverters.Add(eth130VM);
+            lock (web.InterfaceConverters)
+                web.InterfaceConverters.Add(eth130VM);
             var channels = await _eth130Crawler.GetChannelsAsync(interfaceConverter);
             foreach (var channel in channels)
             {
@@ -239,7 +246,8 @@ public partial class WebTreeViewModel : ViewModelBase
         foreach (var port in serialPorts)
         {
             var stLanVM = new StLanViewModel(port);
-            web.InterfaceConverters.Add(stLanVM);
+            lock (web.InterfaceConverters)
+                web.InterfaceConverters.Add(stLanVM);
 
             var controllersMessages = await _serialPortCrawlers.GetControllers(port);
             foreach (var contollerMessage in controllersMessages)
