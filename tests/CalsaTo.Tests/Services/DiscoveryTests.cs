@@ -153,6 +153,9 @@ public class DiscoveryTests
         var webOperator = new WebOperator();
 
         await webOperator.GetAllControllers(Address, _configs.BroadcastPort);
+        // The converter answers the broadcast and the ping from separate ports, so the ping waits
+        // until the broadcast's answer is in.
+        await Task.Delay(500);
 
         // The converter's answer to the broadcast is the first datagram the operator's socket reads.
         var ping = E_CNCommandBuilder.Create().ToAddress(1).WithCommand(E_CNOperation.Common.Ping).Build().GetByteArray();
