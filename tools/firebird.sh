@@ -32,6 +32,6 @@ fi
 rm -f "$db"
 {
   echo "create database '127.0.0.1:$db' user 'SYSDBA' password '$password' default character set UTF8;"
-  cat 002_VeldetecRaldezoServiceLayer/src/Dal/FireBird/schema.sql
+  cat Veldetec.Raldezo.ServiceLayer/src/Dal/FireBird/schema.sql
 } | isql-fb -q -bail >/dev/null
 echo "Firebird: 127.0.0.1:3050, database $db, user SYSDBA"
