@@ -13,7 +13,7 @@ using Serilog;
 using Serilog.Settings.Configuration;
 using Microsoft.Extensions.Configuration;
 using Veldetec.Raldezo.Jobs;
-using Veldetec.Raldezo.ECNProtocol.Confirations;
+using Veldetec.Raldezo.ECNProtocol.Configurations;
 using Microsoft.Extensions.Options;
 using Veldetec.Shared.Options;
 using Quartz.Spi;

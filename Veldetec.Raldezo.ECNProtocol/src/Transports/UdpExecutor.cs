@@ -2,7 +2,7 @@ using System.Net;
 using System.Net.Sockets;
 using Microsoft.Extensions.Options;
 using Veldetec.Raldezo.ECNProtocol.Commands;
-using Veldetec.Raldezo.ECNProtocol.Confirations;
+using Veldetec.Raldezo.ECNProtocol.Configurations;
 
 namespace Veldetec.Raldezo.ECNProtocol.Transports;
 

@@ -3,7 +3,7 @@ using Veldetec.Raldezo.Domain.Devices;
 using Veldetec.Raldezo.Domain.Factories;
 using Veldetec.Raldezo.Domain.Operations;
 using Veldetec.Raldezo.ECNProtocol.Commands;
-using Veldetec.Raldezo.ECNProtocol.Confirations;
+using Veldetec.Raldezo.ECNProtocol.Configurations;
 using Veldetec.Raldezo.ECNProtocol.Extensions;
 using Veldetec.Stubs.ControllerStandIn;
 

@@ -7,7 +7,7 @@ using Serilog.Events;
 using Veldetec.Raldezo.Dal;
 using Veldetec.Raldezo.Dal.FireBird;
 using Veldetec.Raldezo.Domain.Operations;
-using Veldetec.Raldezo.ECNProtocol.Confirations;
+using Veldetec.Raldezo.ECNProtocol.Configurations;
 using Veldetec.Raldezo.ECNProtocol.Extensions;
 using Veldetec.Raldezo.ServiceLayer.Configurations;
 using Veldetec.Raldezo.ServiceLayer.Extensions;

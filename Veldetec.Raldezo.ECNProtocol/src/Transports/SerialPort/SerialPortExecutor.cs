@@ -1,6 +1,6 @@
 using Microsoft.Extensions.Options;
 using Veldetec.Raldezo.ECNProtocol.Commands;
-using Veldetec.Raldezo.ECNProtocol.Confirations;
+using Veldetec.Raldezo.ECNProtocol.Configurations;
 using Port = System.IO.Ports.SerialPort;
 
 namespace Veldetec.Raldezo.ECNProtocol.Transports.SerialPort;

@@ -1,4 +1,4 @@
-namespace Veldetec.Raldezo.ECNProtocol.Confirations;
+namespace Veldetec.Raldezo.ECNProtocol.Configurations;
 
 /// <summary>
 /// Section "ExecutorsConfigurations" of appsettings: how long a transport waits for a reply and
