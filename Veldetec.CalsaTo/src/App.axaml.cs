@@ -34,7 +34,7 @@ public class App : Application
     {
         var builder = new ContainerBuilder();
         
-        Bootstrapper.RegisterDependensies(builder);
+        Bootstrapper.RegisterDependencies(builder);
         
         var splatResolver = builder.UseAutofacDependencyResolver();
         builder.RegisterInstance(splatResolver);

@@ -7,7 +7,7 @@ public enum EventGroupCode : byte
 {
     ReaderSubsystem = 0x04,
     UsersIdentifiersStorageSubsystem = 0x06,
-    DoorLockControSubsystem = 0x09,
+    DoorLockControlSubsystem = 0x09,
     DoorSensorSubsystem = 0x0A,
     PassRequestButtonSubsystem = 0x0B,
     WorkingTimeSchedulesSubsystem = 0x10

@@ -32,7 +32,7 @@ namespace Veldetec.CalsaTo.Bootstrapping
             container.Resolve<IScheduler>().JobFactory = new Raldezo.Jobs.JobFactory(container);
         }
 
-        public static void RegisterDependensies(ContainerBuilder builder)
+        public static void RegisterDependencies(ContainerBuilder builder)
         {
             // The settings file is required: if it is missing, Build throws and startup stops
             // here.

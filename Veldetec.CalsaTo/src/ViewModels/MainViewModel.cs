@@ -177,7 +177,7 @@ public partial class MainViewModel : ViewModelBase
                 ConnectionStatusColor = "Red";
                 ConnectionStatus = "Подключение к базе данных отсутствует";
                 break;
-            case DBConnectionStatus.BolNoConnectionString:
+            case DBConnectionStatus.NoConnectionString:
                 ButtonDbConfigVisible = true;
                 ConnectionStatusColor = "Orange";
                 ConnectionStatus = "Подключение к базе данных не настроено";

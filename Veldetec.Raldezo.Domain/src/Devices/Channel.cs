@@ -25,15 +25,15 @@ public class Channel
     public int DataLengthMode { get; set; }
     public int CrcMode { get; set; }
     public string Name { get; set; } = "";
-    public int StopBItCount { get; set; }
-    public int BaudRate => BoundRateModeToRate(BaudRateMode);
+    public int StopBitCount { get; set; }
+    public int BaudRate => BaudRateModeToRate(BaudRateMode);
     public int DataLength => DataLengthModeToRate(DataLengthMode);
 
     /// <summary>
     /// Maps a stored mode number to a bit rate. Mode 4 gives 9600, mode 0 gives 0, and any unknown
     /// mode gives -1.
     /// </summary>
-    public static int BoundRateModeToRate(int boundRateMode) => boundRateMode switch
+    public static int BaudRateModeToRate(int baudRateMode) => baudRateMode switch
 
     {
         0 => 0,
@@ -61,7 +61,7 @@ public class Channel
         };
 
     /// <summary>
-    /// The inverse of BoundRateModeToRate. A rate that is not in the table gives -1 rather than an
+    /// The inverse of BaudRateModeToRate. A rate that is not in the table gives -1 rather than an
     /// exception.
     /// </summary>
     public static int BaudRateToBaudRateMode(int baudRate) => baudRate switch

@@ -6,7 +6,7 @@ public enum DBConnectionStatus
 {
     Success,
     BadServerConnection,
-    BolNoConnectionString
+    NoConnectionString
 }
 
 /// <summary>
@@ -25,7 +25,7 @@ public class DBConnection
     {
         var connectionString = _connectionStringProvider.ConnectionString;
         if (string.IsNullOrWhiteSpace(connectionString))
-            return DBConnectionStatus.BolNoConnectionString;
+            return DBConnectionStatus.NoConnectionString;
 
         try
         {

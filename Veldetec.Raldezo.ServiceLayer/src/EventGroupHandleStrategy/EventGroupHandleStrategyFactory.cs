@@ -35,8 +35,8 @@ namespace Veldetec.Raldezo.ServiceLayer.EventGroupHandleStrategy
                         _scope.Resolve<ILogger>(),
                         _scope.Resolve<FireBirdContext>());
 
-                case EventGroupCode.DoorLockControSubsystem:
-                    return new DoorLockControSubsystemHandleStrategy(_scope.Resolve<ILogger>(),
+                case EventGroupCode.DoorLockControlSubsystem:
+                    return new DoorLockControlSubsystemHandleStrategy(_scope.Resolve<ILogger>(),
                         _scope.Resolve<FireBirdContext>());
 
                 case EventGroupCode.ReaderSubsystem:

@@ -35,7 +35,7 @@ public class Eth130Crawler
             // Destination IP and port are queried with channel index counter + 4, the serial
             // settings below with counter - 1; with counter starting at 1 these are 5.. and 0...
             var command = new Eth130CommandBuilder(Eth130Command
-                .GetSocketIpDestionation, new byte[] {(byte) (counter + 4) }).Build();
+                .GetSocketIpDestination, new byte[] {(byte) (counter + 4) }).Build();
             // Each query goes to the converter's port 7001; replies are read on this method's own
             // client.
             udpClient.Send(command, command.Length, interfaceConverter.Address, 7001);
@@ -56,7 +56,7 @@ public class Eth130Crawler
             }
             catch (OperationCanceledException){}
             command = new Eth130CommandBuilder(Eth130Command
-                .GetSocketPortDestionation, new byte[] {(byte) (counter + 4)}).Build();
+                .GetSocketPortDestination, new byte[] {(byte) (counter + 4)}).Build();
             udpClient.Send(command, command.Length, interfaceConverter.Address, 7001);
             try
             {
@@ -72,7 +72,7 @@ public class Eth130Crawler
             }
             catch (OperationCanceledException){}
             command = new Eth130CommandBuilder(Eth130Command
-                .GetSocketBoundRate, new byte[] {(byte) (counter - 1)}).Build();
+                .GetSocketBaudRate, new byte[] {(byte) (counter - 1)}).Build();
             udpClient.Send(command, command.Length, interfaceConverter.Address, 7001);
             try
             {
@@ -127,7 +127,7 @@ public class Eth130Crawler
                 {
                     var result = await udpClient.ReceiveAsync(cToken);
                     var response = result.Buffer;
-                    channel.StopBItCount = response[^1];
+                    channel.StopBitCount = response[^1];
                 }
             }
             catch (OperationCanceledException){}
@@ -141,14 +141,14 @@ public class Eth130Crawler
         var controllers = new List<E_CNResponseMessage>();
         // Bound to the same port it sends to, so replies arriving on that port are received; this
         // fails if the port is already in use.
-        using var udpReveiver = new UdpClient(port);
+        using var udpReceiver = new UdpClient(port);
 
         // Controller addresses 1..16 are pinged one at a time, each with a 100 ms listening
         // window.
         for (byte i = 1; i <= 16; i++)
         {
             var testPingMessage = E_CNCommandBuilder.Create().ToAddress(i).WithCommand(E_CNOperation.Common.Ping).Build().GetByteArray();
-            udpReveiver.Send(testPingMessage, testPingMessage.Length, address, port);
+            udpReceiver.Send(testPingMessage, testPingMessage.Length, address, port);
 
             try
             {
@@ -158,7 +158,7 @@ public class Eth130Crawler
                 {
                     // Several replies within the window each add an entry, so duplicates are
                     // possible.
-                    var result = await udpReveiver.ReceiveAsync(cToken);
+                    var result = await udpReceiver.ReceiveAsync(cToken);
                     var controller = E_CNResponseMessage.Parse(result.Buffer);
                     controllers.Add(controller);
                     // Entries marked *** are those where a controller replied.

@@ -136,7 +136,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
         {
             var controllers = new List<E_CNResponseMessage>();
 
-            using var udpReveiver = new UdpClient(port);
+            using var udpReceiver = new UdpClient(port);
 
             // The address is a byte, so the bound 16 keeps the loop from wrapping.
             for (byte i = 1; i <= 16; i++)
@@ -149,7 +149,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     .Build()
                     .GetByteArray();
 
-                udpReveiver.Send(data, data.Length, ip, port);
+                udpReceiver.Send(data, data.Length, ip, port);
 
                 try
                 {
@@ -157,7 +157,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     var cToken = cts.Token;
                     while (!cToken.IsCancellationRequested)
                     {
-                        var response = await udpReveiver.ReceiveAsync(cToken);
+                        var response = await udpReceiver.ReceiveAsync(cToken);
                         controllers.Add(E_CNResponseMessage.Parse(response.Buffer));
                     }
                 }
@@ -195,7 +195,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                 channel.Name = "Канал " + configsChannel.Key;
 
                 //ip-адрес направления обмена данными
-                var data = new Eth130CommandBuilder(Eth130Command.GetSocketIpDestionation, new[] {(byte) (counter + 4)}).Build();
+                var data = new Eth130CommandBuilder(Eth130Command.GetSocketIpDestination, new[] {(byte) (counter + 4)}).Build();
                 udpClient.Send(data, data.Length, hub.Address, 7001);
 
                 try
@@ -214,7 +214,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                 }
 
                 //порт направления обмена данными
-                data = new Eth130CommandBuilder(Eth130Command.GetSocketPortDestionation, new[] { (byte)(counter + 4) }).Build();
+                data = new Eth130CommandBuilder(Eth130Command.GetSocketPortDestination, new[] { (byte)(counter + 4) }).Build();
                 udpClient.Send(data, data.Length, hub.Address, 7001);
 
                 try
@@ -235,7 +235,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                 }
 
                 //скорость обмена данными
-                data = new Eth130CommandBuilder(Eth130Command.GetSocketBoundRate, new[] { (byte)(counter - 1) }).Build();
+                data = new Eth130CommandBuilder(Eth130Command.GetSocketBaudRate, new[] { (byte)(counter - 1) }).Build();
                 udpClient.Send(data, data.Length, hub.Address, 7001);
 
                 try
@@ -304,7 +304,7 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
                         var t = response.Buffer;
-                        channel.StopBItCount = t[t.Length - 1];
+                        channel.StopBitCount = t[t.Length - 1];
                     }
                 }
                 catch (OperationCanceledException)

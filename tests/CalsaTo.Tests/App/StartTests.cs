@@ -16,7 +16,7 @@ public class StartTests
     [Fact]
     public void WithoutLicence_StartStopsAtLicenceCheck()
     {
-        Assert.Throws<LicenseNotFoundException>(() => Bootstrapper.RegisterDependensies(new ContainerBuilder()));
+        Assert.Throws<LicenseNotFoundException>(() => Bootstrapper.RegisterDependencies(new ContainerBuilder()));
     }
 
     [Fact]

@@ -40,7 +40,7 @@ public class ControllerCommandsTests : IDisposable
 
         var message = await _chain.Controller.GetLastEvent();
 
-        Assert.Equal(EventGroupCode.DoorLockControSubsystem, message.EventGroup);
+        Assert.Equal(EventGroupCode.DoorLockControlSubsystem, message.EventGroup);
         Assert.Equal("01", message.EventTypeHex);
         Assert.Equal("02", message.EventData[9]);
         Assert.Equal(1, message.EventNumber);

@@ -69,7 +69,7 @@ public class ProtocolRulesTests
 
         Assert.Equal(42, message.EventNumber);
         Assert.Equal(time, message.EventTime);
-        Assert.Equal(EventGroupCode.DoorLockControSubsystem, message.EventGroup);
+        Assert.Equal(EventGroupCode.DoorLockControlSubsystem, message.EventGroup);
         Assert.Equal("01", message.EventTypeHex);
         Assert.Equal("02", message.EventData[9]);
         Assert.Equal("11", message.EventData[0]);

@@ -86,6 +86,6 @@ public class DalTests : IDisposable
         Assert.Contains("calsato-missing.fdb", File.ReadAllText(_services.SettingsFile));
 
         provider.SaveConnectionString("");
-        Assert.Equal(DBConnectionStatus.BolNoConnectionString, await connection.CheckConnectionAsync());
+        Assert.Equal(DBConnectionStatus.NoConnectionString, await connection.CheckConnectionAsync());
     }
 }

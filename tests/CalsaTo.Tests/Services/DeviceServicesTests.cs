@@ -58,7 +58,7 @@ public class DeviceServicesTests : IDisposable
         Assert.Equal(new[] { "Канал 1", "Канал 2" }, channels.Select(c => c.Name));
         var second = channels[1];
         Assert.Equal(("127.0.0.1", 4102, 38400, 8, 0, 1),
-            (second.IpDestination, second.PortDestination, second.BaudRate, second.DataLength, second.CrcMode, second.StopBItCount));
+            (second.IpDestination, second.PortDestination, second.BaudRate, second.DataLength, second.CrcMode, second.StopBitCount));
     }
 
     [Fact]

@@ -41,7 +41,7 @@ public class EventStrategyTests : IDisposable
     [Fact]
     public async Task DoorLockStrategy_LogsLockOpenedAndStoresNothing()
     {
-        var strategy = _services.Resolve<EventGroupHandleStrategyFactory>().Get(EventGroupCode.DoorLockControSubsystem);
+        var strategy = _services.Resolve<EventGroupHandleStrategyFactory>().Get(EventGroupCode.DoorLockControlSubsystem);
 
         await strategy.Handle(Event(1, 0x09, "01", "02"), new EventContext(ControllerChannel.None));
 

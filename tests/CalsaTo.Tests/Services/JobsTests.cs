@@ -68,7 +68,7 @@ public class JobsTests : IAsyncLifetime
     public async Task EventsJob_HandsEventsToStrategiesAndConfirmsThem()
     {
         _standIn.QueueEvent(EventGroupCode.ReaderSubsystem, 0x01, new byte[] { 0x12, 0x34 });
-        _standIn.QueueEvent(EventGroupCode.DoorLockControSubsystem, 0x01, new byte[] { 0x02 });
+        _standIn.QueueEvent(EventGroupCode.DoorLockControlSubsystem, 0x01, new byte[] { 0x02 });
 
         await _scheduler.Start();
 

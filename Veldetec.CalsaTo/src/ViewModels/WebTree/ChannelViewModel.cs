@@ -20,7 +20,7 @@ namespace Veldetec.CalsaTo.ViewModels.WebTree
 		public int BaudRate { get=> Channel.BaudRate;}
 		public int DataLength { get => Channel.DataLength; }
 		public int CrcMode { get => Channel.CrcMode; }
-		public int StopBItCount { get => Channel.StopBItCount; }
+		public int StopBitCount { get => Channel.StopBitCount; }
 		public Veldetec.Raldezo.Domain.Devices.Channel Channel { get; set; }
 		public ObservableCollection<E_CNViewModel> Controllers { get; set; } = new ObservableCollection<E_CNViewModel>();
 		public ChannelViewModel(Veldetec.Raldezo.Domain.Devices.Channel channel)
@@ -34,7 +34,7 @@ namespace Veldetec.CalsaTo.ViewModels.WebTree
 		public override string ToString()
 		{
 			return $"{Name} (IP destination {IpDestination}, Port destination {PortDestination}, BoundRate {BaudRate}, " +
-				$"Data {DataLength} bit, CRC mode {CrcMode}, {StopBItCount} stop-bit)";
+				$"Data {DataLength} bit, CRC mode {CrcMode}, {StopBitCount} stop-bit)";
 		}
 	}
 }

@@ -176,7 +176,7 @@ public partial class WebTreeViewModel : ViewModelBase
                     // InterfaceConverters collection, under its lock, so entry order varies
                     // between runs.
                     Task.WaitAll(
-                        LoadUpdWebAsync(myComputer),
+                        LoadUdpWebAsync(myComputer),
                         LoadSerialPortWebAsync(myComputer)
                     );
                     // Task.WaitAll rethrows a crawler failure as AggregateException, which the
@@ -199,7 +199,7 @@ public partial class WebTreeViewModel : ViewModelBase
     /// Walks converter, then channel, then controller in sequence; each level waits for the one
     /// above.
     /// </summary>
-    private async Task LoadUpdWebAsync(WebTreeRootViewModel web)
+    private async Task LoadUdpWebAsync(WebTreeRootViewModel web)
     {
         var interfaceConverters = await _udpCrawlers.GetInterfaceConvertersAsync();
         int counter = 0;
@@ -250,20 +250,20 @@ public partial class WebTreeViewModel : ViewModelBase
                 web.InterfaceConverters.Add(stLanVM);
 
             var controllersMessages = await _serialPortCrawlers.GetControllers(port);
-            foreach (var contollerMessage in controllersMessages)
+            foreach (var controllerMessage in controllersMessages)
             {
                 var portName = port.Name;
                 // Serial settings carry the port name and controller address only, without hub
                 // address or channel.
-                var settings = new E_CNConnectionsSettings(portName, (int)contollerMessage.Header.Address);
+                var settings = new E_CNConnectionsSettings(portName, (int)controllerMessage.Header.Address);
 
                 var e_cn = new E_CNViewModel(
                     _deviceFactory.Create(-1, -1, "", settings),
                     _devicesRepository)
                 {
-                    Name = $"Controller{contollerMessage.Header.Address}",
+                    Name = $"Controller{controllerMessage.Header.Address}",
                     ConnectionString = settings.ToString(),
-                    Address = contollerMessage.Header.Address
+                    Address = controllerMessage.Header.Address
                 };
 
                 stLanVM.Controllers.Add(e_cn);

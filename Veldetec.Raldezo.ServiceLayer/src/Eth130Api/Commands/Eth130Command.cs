@@ -8,9 +8,9 @@ public enum Eth130Command : byte
 {
     Ping = 0x01,
     GetSerialNumber = 0x02,
-    GetSocketIpDestionation = 0x10,
-    GetSocketPortDestionation = 0x11,
-    GetSocketBoundRate = 0x12,
+    GetSocketIpDestination = 0x10,
+    GetSocketPortDestination = 0x11,
+    GetSocketBaudRate = 0x12,
     GetSocketDataLength = 0x13,
     GetSocketCrcMode = 0x14,
     GetSocketStopBitsCount = 0x15

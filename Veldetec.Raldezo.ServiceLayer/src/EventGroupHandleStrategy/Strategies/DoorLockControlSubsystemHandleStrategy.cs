@@ -8,12 +8,12 @@ using Serilog;
 
 namespace Veldetec.Raldezo.ServiceLayer.EventGroupHandleStrategy.Strategies
 {
-    public class DoorLockControSubsystemHandleStrategy : IEventGroupHandleStrategy
+    public class DoorLockControlSubsystemHandleStrategy : IEventGroupHandleStrategy
     {
         private readonly ILogger _logger;
         private readonly FireBirdContext _dbContext;
 
-        public DoorLockControSubsystemHandleStrategy(ILogger logger, FireBirdContext dbContext)
+        public DoorLockControlSubsystemHandleStrategy(ILogger logger, FireBirdContext dbContext)
         {
             _logger = logger;
             _dbContext = dbContext;
