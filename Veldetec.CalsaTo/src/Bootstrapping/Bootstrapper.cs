@@ -54,8 +54,8 @@ namespace Veldetec.CalsaTo.Bootstrapping
         private static void RegisterControllers(ContainerBuilder builder)
         {
             // A single shared collection, so every consumer sees the same list of controllers.
-            var eCNs = new System.Collections.ObjectModel.ObservableCollection<ViewModels.WebTree.E_CNViewModel>();
-            builder.RegisterInstance(eCNs).SingleInstance();
+            var controllers = new System.Collections.ObjectModel.ObservableCollection<ViewModels.WebTree.E_CNViewModel>();
+            builder.RegisterInstance(controllers).SingleInstance();
         }
 
         static IConfiguration BuildConfiguration()
@@ -108,11 +108,11 @@ namespace Veldetec.CalsaTo.Bootstrapping
 
             // Without SingleInstance, each resolve creates a new wrapper. The cast holds because
             // ConfigurationBuilder.Build returns an IConfigurationRoot.
-            builder.Register(wda =>
+            builder.Register(_ =>
             {
                 return new WritableOptions<Raldezo.Dal.DataAccess.DataAccess>((IConfigurationRoot)configuration, "DataAccess", AppSettingsFilePath);
             }).As<IWritableOptions<Raldezo.Dal.DataAccess.DataAccess>>();
-            builder.Register(wda =>
+            builder.Register(_ =>
             {
                 // Exposed only as IOptions, so consumers get read access and no writable
                 // interface.

@@ -17,10 +17,10 @@ namespace Veldetec.CalsaTo.ViewModels
         {
             _logger = logger;
             // The handler captures this instance, so the logger keeps the view model alive.
-            _logger.NewLog += (s, e) => Assert(e);
+            _logger.NewLog += (s, e) => AddLine(e);
         }
 
-        private void Assert(string value)
+        private void AddLine(string value)
         {
             // Log events may arrive on any thread, but the bound collection must be changed on the
             // UI thread.

@@ -50,8 +50,8 @@ public partial class MainViewModel : ViewModelBase
     [RelayCommand]
     public async Task OpenDatabaseSettingsCommand()
     {
-        var store = new DatabaseSettingsViewModel(_connectionStringProvider);
-        await ShowDialogDatabaseSettings.Handle(store);
+        var databaseSettings = new DatabaseSettingsViewModel(_connectionStringProvider);
+        await ShowDialogDatabaseSettings.Handle(databaseSettings);
         CheckConnectionStatus();
     }
 

@@ -38,9 +38,9 @@ namespace Veldetec.Raldezo.Domain.Operations
         /// Both dependencies are stored as given. Every command goes through this one scheduler
         /// instance.
         /// </summary>
-        public E_CNOperationsExecuter(QueriesScheduler _queriesScheduler, ILogger logger)
+        public E_CNOperationsExecuter(QueriesScheduler queriesScheduler, ILogger logger)
         {
-            this._queriesScheduler = _queriesScheduler;
+            _queriesScheduler = queriesScheduler;
             _logger = logger;
         }
 
@@ -166,9 +166,9 @@ namespace Veldetec.Raldezo.Domain.Operations
             _logger.Debug("Получен результат команды {Method}-{Id}: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
             if (result.IsSuccess == true)
             {
-                var t = new E_CNEventMessage(result.ResponseMessage);
+                var eventMessage = new E_CNEventMessage(result.ResponseMessage);
                 _logger.Information("Команда {Method}-{Id}: Получено событие: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
-                return t;
+                return eventMessage;
             }
 
             if (result.IsAnswerReceived)
@@ -176,11 +176,11 @@ namespace Veldetec.Raldezo.Domain.Operations
                 // Error replies are parsed to separate an empty log (EventsMissing, logged at
                 // Debug) from GeneralError (logged at Warning). Either way the method returns
                 // null, so callers cannot tell them apart from the return value.
-                if (E_CNEventMessageError.TryParse(result.Error, out var r))
+                if (E_CNEventMessageError.TryParse(result.Error, out var error))
                 {
-                    if (r.ErrorCode == E_CNEventErrorCodes.EventsMissing)
+                    if (error.ErrorCode == E_CNEventErrorCodes.EventsMissing)
                         _logger.Debug("Команда {Method}-{Id}: События отсутствуют", GetCurrentMethod(), commandId);
-                    else if (r.ErrorCode == E_CNEventErrorCodes.GeneralError)
+                    else if (error.ErrorCode == E_CNEventErrorCodes.GeneralError)
                         _logger.Warning("Команда {Method}-{Id}: Общая ошибка", GetCurrentMethod(), commandId);
                     _logger.Debug($"Чистый ответ: {result.RawDataHex}");
                 }
@@ -453,10 +453,10 @@ namespace Veldetec.Raldezo.Domain.Operations
             _logger.Debug("Отправка команды {Method}-{Id}", GetCurrentMethod(), commandId);
             // The payload layout is one byte for the table number followed by the user identifier
             // bytes, in that order.
-            var pl = new List<byte> { request.TableNumber };
-            pl.AddRange(request.UserIdentifier.IdentifierBytes);
+            var payload = new List<byte> { request.TableNumber };
+            payload.AddRange(request.UserIdentifier.IdentifierBytes);
             var operation = E_CNOperation.UsersDatabase.SetWorkingTimeScheduleTable;
-            operation.Data = pl.ToArray();
+            operation.Data = payload.ToArray();
             var result = await _queriesScheduler.EnqueueOperationAsync(connectionsSettings, operation, commandId);
 
             if (result.IsSuccess)
@@ -596,17 +596,17 @@ namespace Veldetec.Raldezo.Domain.Operations
             {
                 // The payload carries hours in byte 0 and minutes in byte 1, each read with
                 // GetDec.
-                var r = new GetIntervalTimeResponse()
+                var intervalTime = new GetIntervalTimeResponse()
                 {
                     Hours = result.ResponseMessage.Payload.GetDec(0),
                     Minutes = result.ResponseMessage.Payload.GetDec(1),
                 };
 
-                _logger.Debug("Команда {Method}-{Id}: {Hours}:{Minutes}", GetCurrentMethod(), commandId, r.Hours, r.Minutes);
+                _logger.Debug("Команда {Method}-{Id}: {Hours}:{Minutes}", GetCurrentMethod(), commandId, intervalTime.Hours, intervalTime.Minutes);
 
                 return new E_CNResponse<GetIntervalTimeResponse>(result)
                 {
-                    Content = r,
+                    Content = intervalTime,
                 };
             }
 

@@ -79,8 +79,8 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                 // pinged again on each later interface.
                 foreach (var eth in interfaceConverters)
                 {
-                    var data2 = new Eth130CommandBuilder(Eth130Command.Ping).Build();
-                    await udpClient.SendAsync(data2, data2.Length, eth.Address, eth.ConfigPort);
+                    var command = new Eth130CommandBuilder(Eth130Command.Ping).Build();
+                    await udpClient.SendAsync(command, command.Length, eth.Address, eth.ConfigPort);
 
                     try
                     {
@@ -101,8 +101,8 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
 
                 foreach (var eth in interfaceConverters)
                 {
-                    var data2 = new Eth130CommandBuilder(Eth130Command.GetSerialNumber).Build();
-                    await udpClient.SendAsync(data2, data2.Length, eth.Address, eth.ConfigPort);
+                    var command = new Eth130CommandBuilder(Eth130Command.GetSerialNumber).Build();
+                    await udpClient.SendAsync(command, command.Length, eth.Address, eth.ConfigPort);
 
                     try
                     {
@@ -205,8 +205,8 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     while (!cToken.IsCancellationRequested)
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
-                        var t = response.Buffer;
-                        channel.IpDestination = $"{t[t.Length - 4]}.{t[t.Length - 3]}.{t[t.Length - 2]}.{t[t.Length - 1]}";
+                        var bytes = response.Buffer;
+                        channel.IpDestination = $"{bytes[bytes.Length - 4]}.{bytes[bytes.Length - 3]}.{bytes[bytes.Length - 2]}.{bytes[bytes.Length - 1]}";
                     }
                 }
                 catch (OperationCanceledException)
@@ -224,10 +224,10 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     while (!cToken.IsCancellationRequested)
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
-                        var t = response.Buffer;
+                        var bytes = response.Buffer;
                         // The port is big-endian in the last two bytes, e.g. 0x1F,0x90 gives
                         // 31*256+144 = 8080.
-                        channel.PortDestination = t[t.Length - 2] * 256 + t[t.Length - 1];
+                        channel.PortDestination = bytes[bytes.Length - 2] * 256 + bytes[bytes.Length - 1];
                     }
                 }
                 catch (OperationCanceledException)
@@ -245,9 +245,9 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     while (!cToken.IsCancellationRequested)
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
-                        var t = response.Buffer;
+                        var bytes = response.Buffer;
                         // The raw mode byte is stored, not a baud rate.
-                        channel.BaudRateMode = t[t.Length - 1];
+                        channel.BaudRateMode = bytes[bytes.Length - 1];
                     }
                 }
                 catch (OperationCanceledException)
@@ -265,8 +265,8 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     while (!cToken.IsCancellationRequested)
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
-                        var t = response.Buffer;
-                        channel.DataLengthMode = t[t.Length - 1];
+                        var bytes = response.Buffer;
+                        channel.DataLengthMode = bytes[bytes.Length - 1];
                     }
                 }
                 catch (OperationCanceledException)
@@ -284,8 +284,8 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     while (!cToken.IsCancellationRequested)
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
-                        var t = response.Buffer;
-                        channel.CrcMode = t[t.Length - 1];
+                        var bytes = response.Buffer;
+                        channel.CrcMode = bytes[bytes.Length - 1];
                     }
                 }
                 catch (OperationCanceledException)
@@ -303,8 +303,8 @@ namespace Veldetec.Raldezo.ServiceLayer.WebCrawlers
                     while (!cToken.IsCancellationRequested)
                     {
                         var response = await udpClient.ReceiveAsync(cToken);
-                        var t = response.Buffer;
-                        channel.StopBitCount = t[t.Length - 1];
+                        var bytes = response.Buffer;
+                        channel.StopBitCount = bytes[bytes.Length - 1];
                     }
                 }
                 catch (OperationCanceledException)

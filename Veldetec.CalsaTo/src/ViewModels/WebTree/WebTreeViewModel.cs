@@ -87,8 +87,8 @@ public partial class WebTreeViewModel : ViewModelBase
     private string _loadStatus;
 
     private readonly DevicesRepository _devicesRepository;
-    private readonly UdpCrawler _udpCrawlers;
-    private readonly SerialPortCrawler _serialPortCrawlers;
+    private readonly UdpCrawler _udpCrawler;
+    private readonly SerialPortCrawler _serialPortCrawler;
     private readonly Eth130Crawler _eth130Crawler;
     private readonly E_CNFactory _deviceFactory;
     private readonly ILogger _logger;
@@ -97,15 +97,15 @@ public partial class WebTreeViewModel : ViewModelBase
     public WebTreeViewModel(
         DevicesRepository devicesRepository,
         UdpCrawler udpCrawler,
-        SerialPortCrawler serialPortCrawlers,
+        SerialPortCrawler serialPortCrawler,
         Eth130Crawler eth130Crawler,
         string connectionString,
         E_CNFactory e_CNFactory,
         ILogger logger)
     {
         _devicesRepository = devicesRepository;
-        _udpCrawlers = udpCrawler;
-        _serialPortCrawlers = serialPortCrawlers;
+        _udpCrawler = udpCrawler;
+        _serialPortCrawler = serialPortCrawler;
         _eth130Crawler = eth130Crawler;
         _deviceFactory = e_CNFactory;
         _logger = logger;
@@ -121,8 +121,8 @@ public partial class WebTreeViewModel : ViewModelBase
         });
 
         // All three crawlers share one reporter, so their messages interleave in a single log.
-        _udpCrawlers.ProgressReporter = _progressReporter;
-        _serialPortCrawlers.ProgressReporter = _progressReporter;
+        _udpCrawler.ProgressReporter = _progressReporter;
+        _serialPortCrawler.ProgressReporter = _progressReporter;
         _eth130Crawler.ProgressReporter = _progressReporter;
 
         // The task is not awaited: the search runs in the background while the constructor goes on
@@ -201,7 +201,7 @@ public partial class WebTreeViewModel : ViewModelBase
     /// </summary>
     private async Task LoadUdpWebAsync(WebTreeRootViewModel web)
     {
-        var interfaceConverters = await _udpCrawlers.GetInterfaceConvertersAsync();
+        var interfaceConverters = await _udpCrawler.GetInterfaceConvertersAsync();
         int counter = 0;
         foreach (var interfaceConverter in interfaceConverters)
         {
@@ -241,7 +241,7 @@ public partial class WebTreeViewModel : ViewModelBase
     /// </summary>
     private async Task LoadSerialPortWebAsync(WebTreeRootViewModel web)
     {
-        var serialPorts = await _serialPortCrawlers.GetSerialPortsAsync();
+        var serialPorts = await _serialPortCrawler.GetSerialPortsAsync();
 
         foreach (var port in serialPorts)
         {
@@ -249,7 +249,7 @@ public partial class WebTreeViewModel : ViewModelBase
             lock (web.InterfaceConverters)
                 web.InterfaceConverters.Add(stLanVM);
 
-            var controllersMessages = await _serialPortCrawlers.GetControllers(port);
+            var controllersMessages = await _serialPortCrawler.GetControllers(port);
             foreach (var controllerMessage in controllersMessages)
             {
                 var portName = port.Name;
@@ -257,7 +257,7 @@ public partial class WebTreeViewModel : ViewModelBase
                 // address or channel.
                 var settings = new E_CNConnectionsSettings(portName, (int)controllerMessage.Header.Address);
 
-                var e_cn = new E_CNViewModel(
+                var controller = new E_CNViewModel(
                     _deviceFactory.Create(-1, -1, "", settings),
                     _devicesRepository)
                 {
@@ -266,7 +266,7 @@ public partial class WebTreeViewModel : ViewModelBase
                     Address = controllerMessage.Header.Address
                 };
 
-                stLanVM.Controllers.Add(e_cn);
+                stLanVM.Controllers.Add(controller);
             }
         }
     }
