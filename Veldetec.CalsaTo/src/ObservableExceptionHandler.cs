@@ -10,17 +10,14 @@ public class ObservableExceptionHandler
     public void OnNext(Exception value)
     {
         Serilog.Log.Fatal(value, "Something very bad happened");
-        return;
     }
 
     public void OnError(Exception error)
     {
         Serilog.Log.Fatal(error, "Something very bad happened");
-        return;
     }
 
     public void OnCompleted()
     {
-        return;
     }
 }

@@ -136,8 +136,7 @@ namespace Veldetec.CalsaTo.ViewModels
 		[RelayCommand(CanExecute = nameof(CanUseController))]
 		private async Task GetLockMode()
 		{
-			E_CNOperation operation = E_CNOperation.GetLockMode;
-			var answerBytes = await _commandsExecuter.SendRequestToControllerAsync(SelectedController!.ControllerSettings, operation);
+			var answerBytes = await _commandsExecuter.SendRequestToControllerAsync(SelectedController!.ControllerSettings, E_CNOperation.GetLockMode);
 			// Reads the lock mode from the second-to-last byte of the reply: 0x30 shows
 			// normally-open, 0x31 normally-closed, and any other value shows nothing at all. The
 			// reply must hold at least two bytes, or the index throws and, with no try block here,
@@ -204,11 +203,10 @@ namespace Veldetec.CalsaTo.ViewModels
 						WindowStartupLocation = Avalonia.Controls.WindowStartupLocation.CenterScreen
 					}).Show();
 
-				string str = result.Message;
 				// Any text that is not a number from 0 to 255 throws, and the catch below shows
 				// the error. The prompt asks for 0 to 15, but the value is not checked against
 				// that range here.
-				byte tableNum = byte.Parse(str);
+				byte tableNum = byte.Parse(result.Message);
 
 				StringBuilder sb = new();
 				sb.AppendLine($"Table {tableNum}:");
@@ -218,22 +216,22 @@ namespace Veldetec.CalsaTo.ViewModels
 				// requests for each table.
 				for (int dayOfWeek = 0; dayOfWeek <= 6; dayOfWeek++)
 				{
-					sb.AppendLine($"{(E_CNDayOfWeek)(byte)dayOfWeek}:");
+					sb.AppendLine($"{(E_CNDayOfWeek)dayOfWeek}:");
 					E_CNResponse<GetIntervalTimeResponse> response_start_interval_1 =
 						await SelectedController!.GetWorkingTimeInterval(
-							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)(byte)dayOfWeek,
+							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)dayOfWeek,
 							E_CNIntervalNumber.Interval_1, E_CNTimestampType.Start_1_1));
 					E_CNResponse<GetIntervalTimeResponse> response_end_interval_1 =
 						await SelectedController!.GetWorkingTimeInterval(
-							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)(byte)dayOfWeek,
+							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)dayOfWeek,
 							E_CNIntervalNumber.Interval_1, E_CNTimestampType.End_2_1));
 					E_CNResponse<GetIntervalTimeResponse> response_start_interval_2 =
 						await SelectedController!.GetWorkingTimeInterval(
-							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)(byte)dayOfWeek,
+							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)dayOfWeek,
 							E_CNIntervalNumber.Interval_2, E_CNTimestampType.Start_1_1));
 					E_CNResponse<GetIntervalTimeResponse> response_end_interval_2 =
 						await SelectedController!.GetWorkingTimeInterval(
-							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)(byte)dayOfWeek,
+							new GetIntervalTimeRequest(tableNum, (E_CNDayOfWeek)dayOfWeek,
 							E_CNIntervalNumber.Interval_2, E_CNTimestampType.End_2_1));
 
 					// Times are padded to two digits, so 7 hours 5 minutes prints as 07:05.
@@ -402,9 +400,7 @@ namespace Veldetec.CalsaTo.ViewModels
 
 			if (await ShowInputCardDialog.Handle(input))
 			{
-				string cardNum = input.InputText!;
-				// The card number text is turned into a UserIdentifier, and the same text is used
-				// again for the request.
+				// The card number text is turned into a UserIdentifier for the request.
 				var response = await SelectedController!.GetWorkingTimeScheduleTable(
 					new GetWorkingTimeScheduleTableRequest(Veldetec.Raldezo.Domain.Operations.CommandGroups.UsersDatabase.UserIdentifier.CreateFromString(input.InputText)));
 				if (response.IsSuccess)

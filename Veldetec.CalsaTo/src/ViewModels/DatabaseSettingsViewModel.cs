@@ -10,7 +10,6 @@ using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
 using FirebirdSql.Data.FirebirdClient;
 using Avalonia.Controls;
-using System.Text.Json;
 using System.Diagnostics.CodeAnalysis;
 
 namespace Veldetec.CalsaTo.ViewModels
@@ -115,8 +114,6 @@ namespace Veldetec.CalsaTo.ViewModels
                 Port = port,
                 ServerType = FbServerType.Default
             };
-
-            var data = JsonSerializer.Serialize(connectionString);
 
             _connectionStringProvider.SaveConnectionString(connectionString.ToString());
 

@@ -182,6 +182,6 @@ public partial class MainViewModel : ViewModelBase
                 ConnectionStatusColor = "Orange";
                 ConnectionStatus = "Подключение к базе данных не настроено";
                 break;
-        };
+        }
     }
 }

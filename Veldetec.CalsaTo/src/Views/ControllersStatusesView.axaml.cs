@@ -56,8 +56,7 @@ namespace Veldetec.CalsaTo.Views
             {
                 parent = parent.Parent;
             }
-            var window = (parent as Window);
-            return window;
+            return parent as Window;
         }
         private void InitializeComponent()
         {

@@ -30,9 +30,8 @@ namespace Veldetec.CalsaTo.Views
             // Only controller nodes open settings; double-clicks on roots, converters or channels
             // are ignored. The null-conditional covers a sender that is not a TreeView or no
             // selection.
-            if (treeView?.SelectedItem is E_CNViewModel)
+            if (treeView?.SelectedItem is E_CNViewModel selectedItem)
             {
-                E_CNViewModel selectedItem = treeView.SelectedItem as E_CNViewModel;
                 (DataContext as WebTreeViewModel)?.SelectSettings(selectedItem);
             }
         }

@@ -73,7 +73,7 @@ namespace Veldetec.Raldezo.Domain.Operations
             _logger.Debug("Отправка команды {Method}-{Id}", GetCurrentMethod(), commandId);
             var result = await _queriesScheduler.EnqueueOperationAsync(connectionsSettings, E_CNOperation.Common.Ping, commandId);
             _logger.Debug("Получен результат команды {Method}-{Id}: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
-            if (result.IsSuccess == true)
+            if (result.IsSuccess)
             {
                 var versionPayload = result.ResponseMessage.PayloadHex;
                 _logger.Debug("Команда {Method}-{Id}: Получена версия {payload}", GetCurrentMethod(), commandId, versionPayload);
@@ -111,7 +111,7 @@ namespace Veldetec.Raldezo.Domain.Operations
             // false.
             var result = await _queriesScheduler.EnqueueOperationAsync(connectionsSettings, E_CNOperation.OpenDoor, commandId);
             _logger.Debug("Получен результат команды {Method}-{Id}: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
-            if (result.IsSuccess == true)
+            if (result.IsSuccess)
             {
                 _logger.Debug("Команда {Method}-{Id}: Дверь открыта", GetCurrentMethod(), commandId);
                 return true;
@@ -145,7 +145,7 @@ namespace Veldetec.Raldezo.Domain.Operations
                 // Each event is confirmed before the next read, so the controller hands on the next
                 // one. If a confirmation fails, the events gathered so far are returned.
                 var confirmationResult = await ConfirmLastEvent(connectionsSettings);
-                if (confirmationResult == false)
+                if (!confirmationResult)
                 {
                     _logger.Debug("Не удалось подтвердить получение события {Method}-{Id}", GetCurrentMethod(), commandId);
                     return events;
@@ -164,7 +164,7 @@ namespace Veldetec.Raldezo.Domain.Operations
             _logger.Debug("Отправка команды {Method}-{Id}", GetCurrentMethod(), commandId);
             var result = await _queriesScheduler.EnqueueOperationAsync(connectionsSettings, E_CNOperation.GetLastEvent, commandId);
             _logger.Debug("Получен результат команды {Method}-{Id}: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
-            if (result.IsSuccess == true)
+            if (result.IsSuccess)
             {
                 var eventMessage = new E_CNEventMessage(result.ResponseMessage);
                 _logger.Information("Команда {Method}-{Id}: Получено событие: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
@@ -206,7 +206,7 @@ namespace Veldetec.Raldezo.Domain.Operations
             // so it applies to whatever the reader holds as the last event.
             var result = await _queriesScheduler.EnqueueOperationAsync(connectionsSettings, E_CNOperation.ConfirmLastEvent, commandId);
             _logger.Debug("Получен результат команды {Method}-{Id}: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
-            if (result.IsSuccess == true)
+            if (result.IsSuccess)
             {
                 _logger.Debug("Команда {Method}-{Id}: Получение события подтверждено", GetCurrentMethod(), commandId);
                 return true;
@@ -232,7 +232,7 @@ namespace Veldetec.Raldezo.Domain.Operations
             var result = await _queriesScheduler.EnqueueOperationAsync(connectionsSettings, E_CNOperation.InitializeEventLog, commandId);
             _logger.Debug("Получен результат команды {Method}-{Id}: {RawDataHex}", GetCurrentMethod(), commandId, result.RawDataHex);
 
-            if (result.IsSuccess == true)
+            if (result.IsSuccess)
             {
                 _logger.Debug("Команда {Method}-{Id}: Журнал событий очищен", GetCurrentMethod(), commandId);
                 return true;

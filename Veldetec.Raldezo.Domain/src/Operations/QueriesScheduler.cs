@@ -34,8 +34,7 @@ public class QueriesScheduler
         await _semaphore.WaitAsync();
         try
         {
-            var response = await _ecnRequestSender.SendCommandToControllerAsync(connectionsSettings, operation, operationId);
-            return response;
+            return await _ecnRequestSender.SendCommandToControllerAsync(connectionsSettings, operation, operationId);
         }
         catch (Exception ex)
         {

@@ -31,7 +31,7 @@ public class E_CNCommandMessage
     {
         Address = address;
         Command = command;
-        this.Payload = payload;
+        Payload = payload;
     }
 
     public byte Address { get; set; }

@@ -1,5 +1,6 @@
 using System.Globalization;
 using Veldetec.Raldezo.ECNProtocol.Messages.Enums;
+using Veldetec.Raldezo.ECNProtocol.Operations;
 using Veldetec.Shared.Helpers;
 
 namespace Veldetec.Raldezo.ECNProtocol.Messages;
@@ -30,7 +31,7 @@ public class E_CNEventMessageError : E_CNResponseMessage
             return false;
 
         // Only replies to GetLastEvent are accepted. The status is not looked at here.
-        if (errorMessage.Body.Cm1 != 0x07 || errorMessage.Body.Cm2 != 0x01)
+        if (errorMessage.Body.Cm1 != E_CNOperation.GetLastEvent.Cm1 || errorMessage.Body.Cm2 != E_CNOperation.GetLastEvent.Cm2)
             return false;
 
         // There must be payload, because ErrorCodeRaw reads from it.

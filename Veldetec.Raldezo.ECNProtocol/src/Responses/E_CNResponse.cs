@@ -1,5 +1,6 @@
 using System;
 using Veldetec.Raldezo.ECNProtocol.Messages;
+using Veldetec.Raldezo.ECNProtocol.Messages.Enums;
 using Veldetec.Raldezo.ECNProtocol.Parsers;
 
 namespace Veldetec.Raldezo.ECNProtocol.Responses;
@@ -29,7 +30,7 @@ public class E_CNResponse : RawE_CNResponse
         {
             // A status of 0 means success. Any other value goes to Error, so at most one of the
             // two properties is set.
-            if ((byte)response.Body.Status == 0)
+            if (response.Body.Status == E_CNMessageStatus.Success)
             {
                 ResponseMessage = new E_CNResponseMessage(response);
             }

@@ -1,5 +1,6 @@
 using System;
 using Veldetec.Raldezo.ECNProtocol.Messages;
+using Veldetec.Raldezo.ECNProtocol.Messages.Enums;
 using Veldetec.Raldezo.ECNProtocol.Parsers;
 
 namespace Veldetec.Raldezo.ECNProtocol.Responses;
@@ -26,7 +27,7 @@ public class E_CNResponse<T> : RawE_CNResponse
         // Parse failures are swallowed, which leaves ResponseMessage and Error null.
         if (E_CNResponseParser.TryParse(data, out E_CNMessageBase response))
         {
-            if ((byte)response.Body.Status == 0)
+            if (response.Body.Status == E_CNMessageStatus.Success)
             {
                 ResponseMessage = new E_CNResponseMessage(response);
             }

@@ -135,7 +135,7 @@ public partial class WebTreeViewModel : ViewModelBase
         Port = settings.ChannelNumber.ToString();
         ControllerNumber = settings.ControllerNumber.ToString();
         // Only Eth130 or SerialPort take effect; any other parsed mode leaves the default.
-        ConnectionMode = settings!.ConnectionMode;
+        ConnectionMode = settings.ConnectionMode;
         SerialPortName = settings.SerialPortName;
         // Copies address, channel and number only; serial port name and mode stay as they were,
         // unlike SelectSettings.
@@ -219,7 +219,7 @@ public partial class WebTreeViewModel : ViewModelBase
                 foreach (var controllerMessage in crawlerControllers)
                 {
                     var controllerConnectionSettings = new E_CNConnectionsSettings(
-                        interfaceConverter.Address, channel.Port, (int)controllerMessage.Header.Address);
+                        interfaceConverter.Address, channel.Port, controllerMessage.Header.Address);
 
                     // The -1, -1 and empty name build a device for discovery only, from its
                     // connection settings.
@@ -252,10 +252,9 @@ public partial class WebTreeViewModel : ViewModelBase
             var controllersMessages = await _serialPortCrawler.GetControllers(port);
             foreach (var controllerMessage in controllersMessages)
             {
-                var portName = port.Name;
                 // Serial settings carry the port name and controller address only, without hub
                 // address or channel.
-                var settings = new E_CNConnectionsSettings(portName, (int)controllerMessage.Header.Address);
+                var settings = new E_CNConnectionsSettings(port.Name, controllerMessage.Header.Address);
 
                 var controller = new E_CNViewModel(
                     _deviceFactory.Create(-1, -1, "", settings),

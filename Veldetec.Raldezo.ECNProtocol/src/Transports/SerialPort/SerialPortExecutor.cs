@@ -1,6 +1,7 @@
 using Microsoft.Extensions.Options;
 using Veldetec.Raldezo.ECNProtocol.Commands;
 using Veldetec.Raldezo.ECNProtocol.Configurations;
+using Veldetec.Raldezo.ECNProtocol.Messages;
 using Port = System.IO.Ports.SerialPort;
 
 namespace Veldetec.Raldezo.ECNProtocol.Transports.SerialPort;
@@ -11,8 +12,6 @@ namespace Veldetec.Raldezo.ECNProtocol.Transports.SerialPort;
 /// </summary>
 public class SerialPortExecutor
 {
-    private const byte Stx = 0x02;
-    private const byte Etx = 0x03;
     private readonly ExecutorsConfigurations _configurations;
 
     public SerialPortExecutor(IOptions<ExecutorsConfigurations> configurations)
@@ -52,10 +51,10 @@ public class SerialPortExecutor
                 foreach (var b in buffer.Take(count))
                 {
                     // Anything before STX is line noise.
-                    if (reply.Count == 0 && b != Stx)
+                    if (reply.Count == 0 && b != E_CNCommandMessage.Stx)
                         continue;
                     reply.Add(b);
-                    if (b == Etx)
+                    if (b == E_CNCommandMessage.Etx)
                         return reply.ToArray();
                 }
             }

@@ -21,8 +21,6 @@ namespace Veldetec.Raldezo.ServiceLayer.EventGroupHandleStrategy.Strategies
         /// </summary>
         public async Task Handle(E_CNEvent ecnEvent, EventContext eventContext)
         {
-            _ = ecnEvent.EventMessage;
-
             _logger.Warning("{E_CNEvent}", ecnEvent);
         }
     }

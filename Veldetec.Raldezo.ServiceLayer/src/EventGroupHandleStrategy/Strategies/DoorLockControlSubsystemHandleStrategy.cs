@@ -25,7 +25,6 @@ namespace Veldetec.Raldezo.ServiceLayer.EventGroupHandleStrategy.Strategies
         /// </summary>
         public async Task Handle(E_CNEvent ecnEvent, EventContext eventContext)
         {
-            var channel = eventContext.Channel;
             var message = ecnEvent.EventMessage;
             // Requires EventData to have at least ten entries; the open/closed state is read from
             // entry 9, "02" open and "01" closed.
