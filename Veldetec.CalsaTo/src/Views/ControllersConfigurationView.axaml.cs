@@ -62,13 +62,5 @@ namespace Veldetec.CalsaTo.Views
             }
             return (Window)parent;
         }
-
-        public void InitializeComponent(bool loadXaml = true)
-        {
-            if (loadXaml)
-            {
-                AvaloniaXamlLoader.Load(this);
-            }
-        }
     }
 }

@@ -35,15 +35,5 @@ namespace Veldetec.CalsaTo.Views
                 (DataContext as WebTreeViewModel)?.SelectSettings(selectedItem);
             }
         }
-
-        /// <summary>
-        /// The flag lets a caller skip loading the markup.
-        /// </summary>
-        public void InitializeComponent(bool loadXaml = true)
-        {
-
-            if (loadXaml)
-                AvaloniaXamlLoader.Load(this);
-        }
     }
 }
