@@ -104,11 +104,12 @@ public class E_CN
             CardsCountChanged?.Invoke(this, EventArgs.Empty);
         }
     }
-/// <summary>
-/// Starts with empty connection settings. Commands use whatever ConnectionsSettings holds at the
-/// moment of the call.
-/// </summary>
-public E_CN(int deviceId, int ctrlId, IE_CNOperations operations)
+
+    /// <summary>
+    /// Starts with empty connection settings. Commands use whatever ConnectionsSettings holds at the
+    /// moment of the call.
+    /// </summary>
+    public E_CN(int deviceId, int ctrlId, IE_CNOperations operations)
     {
         DeviceId = deviceId;
         CtrlId = ctrlId;
@@ -152,9 +153,9 @@ public E_CN(int deviceId, int ctrlId, IE_CNOperations operations)
     }
 
     public async Task<List<E_CNEventMessage>> GetAllEvents()
-        {
-            return await _operations.GetAllEvents(ConnectionsSettings);
-        }
+    {
+        return await _operations.GetAllEvents(ConnectionsSettings);
+    }
 
     public async Task<E_CNEventMessage> GetLastEvent()
     {
